@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class BitMaskAttribute : PropertyAttribute 
+{
+    public System.Type propType;
+    public BitMaskAttribute(System.Type aType) 
+    {
+        propType = aType;
+    }
+}
