@@ -51,6 +51,7 @@ public class DownloadManagerScript : MonoBehaviour
 			serverURL = "https://www.config-server.example/appconfigdebug/";
 		else
 			serverURL = "https://www.config-server.example/appconfig/";
+		serverURL = PlayerPrefs.GetString("ServerURL", serverURL);
 		DontDestroyOnLoad(this.gameObject);
 		localStorageDir = Application.temporaryCachePath + "/";	
 	}

@@ -241,7 +241,7 @@ public class GridScript : MonoBehaviour
 
     private void HandleInput()
     {
-        if (WorldScript.instance.maxNumberOfMoves > 0 && numberOfMoves >= WorldScript.instance.maxNumberOfMoves && WorldScript.instance.gameRequirement == EGameRequirement.Clear)
+        if (WorldScript.instance.maxNumberOfMoves > 0 && numberOfMoves >= WorldScript.instance.maxNumberOfMoves && WorldScript.instance.gameRequirement == EGameRequirement.Moves)
             return;
 
         // only check for input if the grid is facing us
@@ -348,7 +348,7 @@ public class GridScript : MonoBehaviour
             {
                 if (cells[x, y].cube != null)
                 {
-                    if (cells[x, y].cube.state != CubeScript.EState.Static)
+                    if (cells[x, y].cube.state != CubeScript.EState.Normal)
                     {
                         if (!ignoreLanding || cells[x, y].cube.state != CubeScript.EState.Landing)
                         {
@@ -378,7 +378,7 @@ public class GridScript : MonoBehaviour
 
     private bool MoveCubeTowardsCell(CellScript cell)
     {
-        if (cubeSelected.state != CubeScript.EState.Static)
+        if (cubeSelected.state != CubeScript.EState.Normal)
             return false;
 
         int xDiff = cell.gridX - cubeSelected.gridX;
@@ -434,7 +434,7 @@ public class GridScript : MonoBehaviour
 
     private bool MoveInRandomAvailableDirection(CubeScript cube)
     {
-        if (cube.state != CubeScript.EState.Static)
+        if (cube.state != CubeScript.EState.Normal)
             return false;
 
         List<CubeScript.EState> availableSides = new List<CubeScript.EState>();
@@ -820,11 +820,11 @@ public class GridScript : MonoBehaviour
     [NonSerialized]
     private List<CubeScript> scratchCubeList = new List<CubeScript> (6 * 8 * 8);
     [NonSerialized]
-    private bool[] scratchColoursUsed = new bool[(int) EColour.NumColours];
+    private bool[] scratchColoursUsed = new bool[(int) EColour.Noof];
     [NonSerialized]
-    private int[] scratchCubesUsingColour = new int[(int)EColour.NumColours];
+    private int[] scratchCubesUsingColour = new int[(int)EColour.Noof];
     [NonSerialized]
-    private List<EColour> scratchColours = new List<EColour>((int)EColour.NumColours);
+    private List<EColour> scratchColours = new List<EColour>((int)EColour.Noof);
 
     private EColour GetMostCommonColourOnGrid(out int numberOfColour)
     {
@@ -833,7 +833,7 @@ public class GridScript : MonoBehaviour
 
         List<CubeScript> allCubes = scratchCubeList;
 
-        for (EColour checkColour = EColour.Red; checkColour < EColour.NumColours; ++checkColour)
+        for (EColour checkColour = EColour.Red; checkColour < EColour.Noof; ++checkColour)
         {
             scratchCubesUsingColour[(int)checkColour] = 0;
         }
@@ -844,7 +844,7 @@ public class GridScript : MonoBehaviour
             CubeScript cube = allCubes[i];
 
             // is this colour already counted for this cube?
-            for (EColour checkColour = EColour.Red; checkColour < EColour.NumColours; ++checkColour)
+            for (EColour checkColour = EColour.Red; checkColour < EColour.Noof; ++checkColour)
             {
                 scratchColoursUsed[(int)checkColour] = false;
             }
@@ -852,7 +852,7 @@ public class GridScript : MonoBehaviour
             // get all sides
             EColour[] sideColours = cube.GetAllSideColours();
 
-            for (ECubeSide side = ECubeSide.MinusZ; side < ECubeSide.NumSides; side++)
+            for (ECubeSide side = ECubeSide.MinusZ; side < ECubeSide.Noof; side++)
             {
                 if (sideColours[(int)side] >= 0 && sideColours[(int)side] <= EColour.Orange)
                 {
@@ -861,7 +861,7 @@ public class GridScript : MonoBehaviour
                     
             }
 
-            for (EColour checkColour = EColour.Red; checkColour < EColour.NumColours; ++checkColour)
+            for (EColour checkColour = EColour.Red; checkColour < EColour.Noof; ++checkColour)
             {
                 if (scratchColoursUsed[(int)checkColour])
                     scratchCubesUsingColour[(int)checkColour]++;
@@ -1333,7 +1333,7 @@ public class GridScript : MonoBehaviour
         {
             for (int y = 0; y < cells.GetLength(1); y++)
             {
-                for (ESide side = ESide.Left; side < ESide.NumSides; side++)
+                for (ESide side = ESide.Left; side < ESide.Noof; side++)
                 {
                     cells[x, y].matchingCells[(int)side] = null;
                     cells[x, y].matchId = 0;

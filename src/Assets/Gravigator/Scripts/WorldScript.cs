@@ -241,6 +241,7 @@ public class WorldScript : MonoBehaviour {
                     }
                 }
 
+                CheckForGameEnd();
                 TotalScores();
                 if (levelComplete) {
                     SFXControllerScript.instance.PlaySound(GameSceneScript.instance.levelComplete);

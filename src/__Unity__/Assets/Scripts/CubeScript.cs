@@ -35,9 +35,9 @@ public class CubeScript : MonoBehaviour
 	
 	public ECubeType type = ECubeType.Normal;
 	public ECubeType createOnDestroy = ECubeType.Nothing;
-	public ECellType createdByCellType = ECellType.Normal;
+	public ECellType createdByCellType = ECellType.Random;
 	
-	public ECellPrimaryColour cellPrimaryColour = ECellPrimaryColour.Normal;
+	public ECellPrimaryColour cellPrimaryColour = ECellPrimaryColour.Default;
 	
 	[Tooltip("MinusZ,PlusZ,MinusY,MinusX,PlusY,PlusX")]
 	public int[] materialIndex = new int[6];
