@@ -73,8 +73,9 @@ public static partial class Scenes
 		panel.titleLogo = Sprite2D("Logo", panel.titleBar.transform, 0, 0, 800, 400);
 
 		panel.optionsBar = Bar("OptionsBar", t, UIBarSliderScript.ESide.Bottom, 0, -700, screenWidth, 200);
-		Transform buttons = Make<AutoLayoutScript>("Buttons", panel.optionsBar.transform).transform;
-		buttons.GetComponent<AutoLayoutScript>().spaceMultiplier = 40;
+		AutoLayoutScript layout = Make<AutoLayoutScript>("Buttons", panel.optionsBar.transform);
+		layout.spaceMultiplier = 40;
+		Transform buttons = layout.transform;
 		panel.soundButton = Button("SoundButton", buttons, -360, 0, "UI_button_sound_off");
 		panel.googlePlayButton = Button("GooglePlayButton", buttons, -120, 0, "UI_button_googleplay_in");
 		panel.rateButton = Button("RateButton", buttons, 120, 0, "UI_button_rate");
@@ -155,8 +156,9 @@ public static partial class Scenes
 		OptionsPanelScript panel = Panel<OptionsPanelScript>("OptionsPanel", root);
 		panel.facebookLink = "https://www.facebook.com/examplestudio";
 
+		// Opens at once (its open order is empty), so its buttons sit on the panel and the bar only slides off
 		panel.optionsBar = Bar("OptionsBar", panel.transform, UIBarSliderScript.ESide.Left, 0, 0, 800, 1400);
-		Transform t = panel.optionsBar.transform;
+		Transform t = panel.transform;
 		Button("BackButton", t, 0, 560, "UI_button_back");
 		Button("RestartButton", t, 0, 400, "UI_button_restart");
 		panel.musicButton = Button("MusicButton", t, -150, 240, "UI_button_music");

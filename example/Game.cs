@@ -103,10 +103,11 @@ public static class Game
 		return result;
 	}
 
-	// Live components of a type, in the order they were made
+	// Live components of a type, those on closed panels too, as a button's onClick holds them
 	public static List<Component> Live(Type type)
 	{
-		return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToList();
+		return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root).Distinct()
+			.SelectMany(root => root.GetComponentsInChildren<Component>(true)).Where(type.IsInstanceOfType).ToList();
 	}
 
 	public static GridScript Grid(int index)

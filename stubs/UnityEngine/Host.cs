@@ -31,6 +31,14 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
+			foreach (GameObject go in objects)
+			{
+				go.destroyed = true;
+			}
+			foreach (Component c in components)
+			{
+				c.destroyed = true;
+			}
 			objects.Clear();
 			components.Clear();
 			coroutines.Clear();
