@@ -85,7 +85,7 @@ public static partial class Scenes
 		Button("StartButton", panel.startIconBar.transform, -150, 0, "UI_button_play");
 		UIButton shop = Button("ShopButton", panel.startIconBar.transform, 250, 0, "UI_button_shop");
 		panel.shopButton = shop.gameObject.AddComponent<UI2DSprite>();
-		panel.shopButtonAlert = Sprite2D("Alert", shop.transform, 60, 60, 50, 50).gameObject;
+		panel.shopButtonAlert = Label("Alert", shop.transform, 60, 60, "!").gameObject;
 
 		panel.christmasBar = Bar("ChristmasBar", t, UIBarSliderScript.ESide.Right, 320, 200, 360, 200);
 		panel.timeTillChristmasDisplay = Sprite2D("ChristmasDisplay", panel.christmasBar.transform, 0, 0, 360, 200).gameObject;
@@ -112,7 +112,7 @@ public static partial class Scenes
 		Button("FacebookButton", t, 240, 0, "UI_button_facebook");
 		Button("TwitterButton", t, 400, 0, "UI_button_twitter");
 
-		// The item prefab: image, name, price under the lock, and the tick when selected
+		// The item prefab: image, name, price under the lock, and "selected" when selected
 		ShopItemScript item = Make<ShopItemScript>("ShopItem", PrefabHolder("ShopItemPrefab"));
 		Size(item.gameObject.AddComponent<UIWidget>(), 220, 260);
 		item.gameObject.AddComponent<UIDragScrollView>();
@@ -121,7 +121,7 @@ public static partial class Scenes
 		item.itemNameLabel = Label("Name", item.transform, 0, -110, "");
 		item.lockedRoot = Sprite2D("Locked", item.transform, 0, 20, 200, 200).gameObject;
 		item.itemPriceLabel = Label("Price", item.lockedRoot.transform, 0, -60, "");
-		item.selectedItem = Sprite2D("Selected", item.transform, 80, 100, 60, 60).gameObject;
+		item.selectedItem = Label("Selected", item.transform, 80, 100, "selected").gameObject;
 		panel.shopItemPrefab = item;
 	}
 

@@ -71,6 +71,7 @@ public static class Game
 	}
 
 	// A tap on the button whose onClick calls Type.Method on the i-th live component of that type: "Type[#i].Method"
+	// (a private handler too, as a button's message reaches it)
 	public static object Press(string target, params string[] args)
 	{
 		string typeName = target.Substring(0, target.LastIndexOf('.'));
@@ -86,7 +87,7 @@ public static class Game
 		{
 			throw new ArgumentException("no such type: " + typeName);
 		}
-		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
 			.First(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
 		object component = method.IsStatic ? null : Live(type)[index];
 		ParameterInfo[] parameters = method.GetParameters();
@@ -130,12 +131,16 @@ public static class Game
 			PropertyInfo state = panel.GetType().GetProperty("state");
 			object panelState = panel is PanelScript ? ((PanelScript)panel).GetPanelState() : state != null ? state.GetValue(panel) : "";
 			text.Append("panel " + panel.GetType().Name + " (" + panelState + ")");
-			foreach (UILabel label in panel.GetComponentsInChildren<UILabel>())
+			foreach (UILabel label in panel.GetComponentsInChildren<UILabel>().Where(Seen))
 			{
 				if (!string.IsNullOrEmpty(label.text))
 				{
 					text.Append(" [" + label.text.Replace("\n", " ") + "]");
 				}
+			}
+			foreach (UIButton button in panel.GetComponentsInChildren<UIButton>().Where(b => b.normalSprite != null && Seen(b)))
+			{
+				text.Append(" <" + button.normalSprite + ">");
 			}
 			text.AppendLine();
 		}
@@ -151,6 +156,19 @@ public static class Game
 			}
 		}
 		return text.ToString();
+	}
+
+	// Not under a faded-out widget or panel
+	static bool Seen(Component c)
+	{
+		for (Transform t = c.transform; t != null; t = t.parent)
+		{
+			if (t.GetComponents<UIRect>().Any(r => r.alpha <= 0f))
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 
 	// The board from the back row down, each cell its cube's top colour and kind

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 // What a level scene holds: the board's layout, laid out by the scene's cells
@@ -37,6 +40,40 @@ public class LevelLayout
 		gridPositions.Add(position);
 		gridRotations.Add(rotation);
 		return this;
+	}
+
+	// A level from a text file: one line a row as above, and lines that set the rest: "grid X Z" starts another grid
+	// standing at X, 0, Z; "moves N", "time SECONDS", "score N" or "tetris" sets the requirement
+	public static LevelLayout Load(string path)
+	{
+		LevelLayout layout = new LevelLayout();
+		List<Vector3> positions = new List<Vector3> { Vector3.zero };
+		List<List<string>> rows = new List<List<string>> { new List<string>() };
+		foreach (string line in File.ReadAllLines(path))
+		{
+			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			switch (words.Length == 0 ? "" : words[0])
+			{
+				case "": break;
+				case "grid":
+					positions.Add(new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), 0f, float.Parse(words[2], CultureInfo.InvariantCulture)));
+					rows.Add(new List<string>());
+					break;
+				case "moves": layout.requirement = EGameRequirement.Moves; layout.maxNumberOfMoves = int.Parse(words[1]); break;
+				case "time": layout.requirement = EGameRequirement.Time; layout.maximumTime = float.Parse(words[1], CultureInfo.InvariantCulture); break;
+				case "score": layout.requirement = EGameRequirement.Score; layout.minimumScore = int.Parse(words[1]); break;
+				case "tetris": layout.requirement = EGameRequirement.Tetris; break;
+				default: rows[rows.Count - 1].Add(words[0]); break;
+			}
+		}
+		for (int i = 0; i < rows.Count; i++)
+		{
+			if (rows[i].Count > 0)
+			{
+				layout.AddGrid(positions[i], Vector3.zero, rows[i].ToArray());
+			}
+		}
+		return layout;
 	}
 }
 

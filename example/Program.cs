@@ -14,6 +14,7 @@ public static class Program
 			{
 				case "--data": data = args[i + 1]; break;
 				case "--server": server = args[i + 1]; break;
+				case "--level": Scenes.level = LevelLayout.Load(args[i + 1]); break;
 			}
 		}
 		Directory.CreateDirectory(data);

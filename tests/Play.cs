@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Prime31;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +10,11 @@ using Xunit;
 public abstract class Play : IDisposable
 {
 	protected readonly string data = Path.Combine(Path.GetTempPath(), "cube-tests-" + Guid.NewGuid().ToString("N"));
+
+	protected Play()
+	{
+		ForgetAccount();
+	}
 
 	protected void Start(LevelLayout level = null, string serverURL = null)
 	{
@@ -33,8 +39,34 @@ public abstract class Play : IDisposable
 		return Game.Cell(Game.Grid(grid), x, y);
 	}
 
+	// What the engine and the stand-ins print (sounds, analytics, ads, Google Play) while the action runs
+	protected static string Printed(Action action)
+	{
+		TextWriter console = Console.Out;
+		StringWriter printed = new StringWriter();
+		Console.SetOut(printed);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return printed.ToString();
+	}
+
+	// The account, its cloud save and its purchases are the device's, not the game's: each test starts without them
+	protected static void ForgetAccount()
+	{
+		PlayGameServices.signOut();
+		PlayGameServices.deleteSnapshot("cloudsyncdata");
+		GoogleIAB.MarkPaidForTest("com.examplestudio.cubes.noads", false);
+	}
+
 	public void Dispose()
 	{
+		ForgetAccount();
 		EngineHost.Reset();
 		Directory.Delete(data, true);
 	}

@@ -1,37 +1,9 @@
-// Replacement for NGUI (Tasharen's UI library): UIButton and EventDelegate. A button's onClick names public methods on
-// scene components; a tap (the "OnClick" message, sent by the host as NGUI's UICamera would) calls them while the
-// button is enabled. Setting normalSprite2D shows that sprite on the button's own UI2DSprite.
-using System;
-using System.Collections.Generic;
-using System.Reflection;
+// Replacement for NGUI (Tasharen's UI library): UIButton. A tap reaches the handler that the button's onClick would name
+// through the host (the example's press). Setting normalSprite2D shows that sprite on the button's own UI2DSprite.
 using UnityEngine;
-
-[Serializable]
-public class EventDelegate
-{
-	public delegate void Callback();
-
-	public MonoBehaviour target;
-	public string methodName;
-	public object[] parameters;
-
-	public EventDelegate(MonoBehaviour target, string methodName, params object[] parameters)
-	{
-		this.target = target;
-		this.methodName = methodName;
-		this.parameters = parameters;
-	}
-
-	public void Execute()
-	{
-		MethodInfo method = Array.Find(target.GetType().GetMethods(), m => m.Name == methodName && m.GetParameters().Length == parameters.Length);
-		method.Invoke(target, parameters);
-	}
-}
 
 public class UIButton : MonoBehaviour
 {
-	public List<EventDelegate> onClick = new List<EventDelegate>();
 	public bool isEnabled = true;
 
 	private Sprite normalSprite2DValue;
@@ -48,17 +20,6 @@ public class UIButton : MonoBehaviour
 			if (sprite != null)
 			{
 				sprite.sprite2D = value;
-			}
-		}
-	}
-
-	private void OnClick()
-	{
-		if (isEnabled)
-		{
-			foreach (EventDelegate del in new List<EventDelegate>(onClick))
-			{
-				del.Execute();
 			}
 		}
 	}

@@ -16,9 +16,9 @@ public abstract class UITweener : MonoBehaviour
 	public float duration = 1.0f;
 
 	private float factor = 0.0f;
-	private EventDelegate.Callback onFinished;
+	private System.Action onFinished;
 
-	public void SetOnFinished(EventDelegate.Callback del)
+	public void SetOnFinished(System.Action del)
 	{
 		onFinished = del;
 	}

@@ -1,6 +1,6 @@
 // Replacement for NGUI (Tasharen's UI library): the widgets, panel, root, camera and scroll view. Nothing is drawn; each
-// widget keeps what it shows (text, sprite, texture, colour, alpha, size) for whoever reads it. A widget anchored with
-// SetAnchor fills its target (a UIRoot's virtual screen, or another widget) and follows it every frame.
+// widget keeps what it shows (text, sprite, texture, colour, alpha, size) for whoever reads it. Nothing is anchored: a
+// widget keeps the size it was given.
 using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
@@ -14,45 +14,14 @@ public class UIWidget : UIRect
 	public int width = 100;
 	public int height = 100;
 
-	private Transform anchorTarget;
-
 	public override float alpha
 	{
 		get { return color.a; }
 		set { color.a = value; }
 	}
 
-	public void SetAnchor(GameObject go)
-	{
-		anchorTarget = go.transform;
-		UpdateAnchors();
-	}
-
 	public void UpdateAnchors()
 	{
-		if (anchorTarget == null)
-		{
-			return;
-		}
-
-		UIRoot root = anchorTarget.GetComponent<UIRoot>();
-		UIWidget widget = anchorTarget.GetComponent<UIWidget>();
-		if (root != null)
-		{
-			height = root.activeHeight;
-			width = Mathf.RoundToInt(root.activeHeight * (float)Screen.width / (float)Screen.height);
-		}
-		else if (widget != null)
-		{
-			width = widget.width;
-			height = widget.height;
-		}
-		transform.position = anchorTarget.position;
-	}
-
-	protected void Update()
-	{
-		UpdateAnchors();
 	}
 }
 
@@ -83,7 +52,7 @@ public class UIRoot : MonoBehaviour
 	public int manualWidth = 1280;
 	public int manualHeight = 720;
 
-	public int activeHeight
+	private int activeHeight
 	{
 		get
 		{
@@ -101,14 +70,6 @@ public class UIRoot : MonoBehaviour
 	{
 		float size = (float)Screen.height / (float)activeHeight;
 		transform.localScale = new Vector3(size, size, size);
-
-		if (updateAnchors)
-		{
-			foreach (UIWidget widget in GetComponentsInChildren<UIWidget>())
-			{
-				widget.UpdateAnchors();
-			}
-		}
 	}
 }
 

@@ -1,4 +1,5 @@
-// Stand-in for Prime31's Flurry Analytics plugin: nothing is sent anywhere; each event is printed.
+// Stand-in for Prime31's Flurry Analytics plugin: nothing is sent anywhere; the session's key and each event with its
+// parameters are printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,7 @@ namespace Prime31
 	{
 		public static void startSession(string apiKey, bool enableCrashReporting)
 		{
-			Console.WriteLine("[flurry] session started");
+			Console.WriteLine("[flurry] session started with key " + apiKey);
 		}
 
 		public static void logEvent(string eventName, bool isTimed)

@@ -1,8 +1,10 @@
 // Stand-in for Prime31's Google Play Games plugin (PlayGameServices, GPGManager, GPGSnapshot): there is no Google account
-// or server; an explicit sign-in always succeeds, a silent one only once an explicit one has happened in this process,
-// scores and achievements are printed, and snapshots are kept in memory with their time. Events are raised at once.
+// or server; an explicit sign-in succeeds while the device is online (Application.internetReachability), a silent one
+// only once an explicit one has happened in this process, an achievement unlocks only while signed in, scores and screens
+// are printed, and snapshots are kept in memory with their time. Events are raised at once.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Prime31
 {
@@ -48,6 +50,13 @@ namespace Prime31
 
 		public static void authenticate()
 		{
+			if (Application.internetReachability == NetworkReachability.NotReachable)
+			{
+				Console.WriteLine("[gpg] sign-in failed: no connection");
+				GPGManager.authenticationFailedEvent?.Invoke("no connection");
+				return;
+			}
+
 			signedIn = true;
 			Console.WriteLine("[gpg] signed in");
 			GPGManager.authenticationSucceededEvent?.Invoke(string.Empty);
@@ -80,6 +89,13 @@ namespace Prime31
 
 		public static void unlockAchievement(string achievementId, bool showsCompletionNotification)
 		{
+			if (!signedIn)
+			{
+				Console.WriteLine("[gpg] achievement " + achievementId + " not unlocked: not signed in");
+				GPGManager.unlockAchievementFailedEvent?.Invoke(achievementId, "not signed in");
+				return;
+			}
+
 			bool newlyUnlocked = unlockedAchievements.Add(achievementId);
 			Console.WriteLine("[gpg] achievement " + achievementId + (newlyUnlocked ? " unlocked" : " already unlocked"));
 			GPGManager.unlockAchievementSucceededEvent?.Invoke(achievementId, newlyUnlocked);

@@ -31,6 +31,9 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
+			// The old run quits: its scripts are disabled (so they let go of static events) and forgotten as destroyed
+			foreach (Component c in components.ToArray())
+				Sleep(c);
 			foreach (GameObject go in objects)
 			{
 				go.destroyed = true;

@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine): audio (records and prints what plays), Animator (clips the host registers:
-// a state name, a length and an optional event method sent at a time), state machine behaviours, ParticleSystem (plays
-// for a duration).
+// a state name, a length and an optional event method sent at a time, with its object parameter when given), state
+// machine behaviours, ParticleSystem (plays for a duration).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,6 +110,7 @@ namespace UnityEngine
 			public float length;
 			public string eventFunction;
 			public float eventTime;
+			public Object eventParameter;
 		}
 
 		List<Clip> clips = new List<Clip>();
@@ -120,9 +121,9 @@ namespace UnityEngine
 		bool eventSent;
 		public float speed = 1f;
 
-		public void AddClip(string state, float length, string eventFunction = null, float eventTime = 0f)
+		public void AddClip(string state, float length, string eventFunction = null, float eventTime = 0f, Object eventParameter = null)
 		{
-			clips.Add(new Clip { state = state, length = length, eventFunction = eventFunction, eventTime = eventTime });
+			clips.Add(new Clip { state = state, length = length, eventFunction = eventFunction, eventTime = eventTime, eventParameter = eventParameter });
 		}
 
 		public void AddBehaviour(StateMachineBehaviour behaviour)
@@ -175,7 +176,10 @@ namespace UnityEngine
 			if (playing == current && playing.eventFunction != null && !eventSent && stateTime >= playing.eventTime)
 			{
 				eventSent = true;
-				gameObject.SendMessage(playing.eventFunction);
+				if (playing.eventParameter != null)
+					gameObject.SendMessage(playing.eventFunction, playing.eventParameter);
+				else
+					gameObject.SendMessage(playing.eventFunction);
 			}
 		}
 

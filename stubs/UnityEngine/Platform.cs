@@ -221,9 +221,12 @@ namespace UnityEngine
 			return string.Join(", ", args.Select(a => a == null ? "null" : a is string ? "\"" + a + "\"" : a.ToString()));
 		}
 
+		// An object answer is named after the call, a string answer is the call's own name (ACTION_SEND, EXTRA_TEXT...)
 		T Answer<T>(string call)
 		{
 			Console.WriteLine("[android] " + call);
+			if (typeof(T) == typeof(string))
+				return (T)(object)call;
 			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject { className = call } : default(T);
 		}
 

@@ -56,6 +56,11 @@ public class GameControllerScript : MonoBehaviour
 			if(WorldScript.instance != null && WorldScript.instance.state == WorldScript.EState.Idle)
 				SetState(EGameState.Title);
 			break;
+		case EGameState.Title:
+			// The ad's image may still be loading from the cache when the title opens
+			if(startupAdShown == false)
+				startupAdShown = DramemexAdPanelScript.instance.ShowAd();
+			break;
 		case EGameState.Ingame:
 			if(GameSceneScript.instance.IsGameOver())
 				SetState(EGameState.LevelEnd);
@@ -106,8 +111,6 @@ public class GameControllerScript : MonoBehaviour
 			pushedStates.Clear();
 			titlePanel.Open();
 			GameSceneScript.instance.SetState(GameSceneScript.EState.Intro);
-			if(startupAdShown == false)
-				startupAdShown = DramemexAdPanelScript.instance.ShowAd();
 			break;
 		case EGameState.Ingame:
 			if(previousState == EGameState.Title)
