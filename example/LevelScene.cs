@@ -12,9 +12,8 @@ public class LevelLayout
 	// 'X' invalid cell, 'i' ice, 'r' 'g' 'p' 'b' 'y' 'o' paint of that colour,
 	// 'S' stripe, 'C' colour, 'D' bulldozer, 'M' bomb special
 	public List<string[]> grids = new List<string[]>();
-	// Where each grid stands in the world, and its rotation
+	// Where each grid stands in the world
 	public List<Vector3> gridPositions = new List<Vector3>();
-	public List<Vector3> gridRotations = new List<Vector3>();
 	public EGameRequirement requirement = EGameRequirement.Moves;
 	public int maxNumberOfMoves = 20;
 	public int minimumScore;
@@ -24,7 +23,7 @@ public class LevelLayout
 	public static LevelLayout Default()
 	{
 		LevelLayout layout = new LevelLayout();
-		layout.AddGrid(Vector3.zero, Vector3.zero,
+		layout.AddGrid(Vector3.zero,
 			"......",
 			"..__..",
 			".r....",
@@ -34,11 +33,10 @@ public class LevelLayout
 		return layout;
 	}
 
-	public LevelLayout AddGrid(Vector3 position, Vector3 rotation, params string[] rows)
+	public LevelLayout AddGrid(Vector3 position, params string[] rows)
 	{
 		grids.Add(rows);
 		gridPositions.Add(position);
-		gridRotations.Add(rotation);
 		return this;
 	}
 
@@ -70,7 +68,7 @@ public class LevelLayout
 		{
 			if (rows[i].Count > 0)
 			{
-				layout.AddGrid(positions[i], Vector3.zero, rows[i].ToArray());
+				layout.AddGrid(positions[i], rows[i].ToArray());
 			}
 		}
 		return layout;
@@ -150,16 +148,15 @@ public static partial class Scenes
 
 		for (int i = 0; i < level.grids.Count; i++)
 		{
-			BuildGrid(i, level.grids[i], level.gridPositions[i], level.gridRotations[i]);
+			BuildGrid(i, level.grids[i], level.gridPositions[i]);
 		}
 	}
 
 	// A grid, its cells beside it under one parent
-	private static void BuildGrid(int index, string[] rows, Vector3 position, Vector3 rotation)
+	private static void BuildGrid(int index, string[] rows, Vector3 position)
 	{
 		Transform board = Make("Board" + index).transform;
 		board.position = position;
-		board.rotation = Quaternion.Euler(rotation);
 
 		GridScript grid = Make<GridScript>("Grid" + index, board);
 		grid.sizeX = rows[0].Length;

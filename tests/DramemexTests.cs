@@ -209,7 +209,7 @@ public class DramemexTests : Play, IDisposable
 	[Fact]
 	public void TheConfigSetsTheTokenMultiplierTheVideoRewardTheAdIntervalAndTheChristmasCountdown()
 	{
-		LevelLayout oneMove = new LevelLayout().AddGrid(Vector3.zero, Vector3.zero, "RG_", "BPY");
+		LevelLayout oneMove = new LevelLayout().AddGrid(Vector3.zero, "RG_", "BPY");
 		oneMove.maxNumberOfMoves = 1;
 		FirstStart(oneMove);
 		WaitFor(AdShown);

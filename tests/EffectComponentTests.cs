@@ -143,7 +143,7 @@ public class EffectComponentTests : ComponentTest
 	[Fact]
 	public void AScenicOpensAtTheStartAndWobblesOnlyWhenAMovingCubeTouchesIt()
 	{
-		StartGame(new LevelLayout().AddGrid(Vector3.zero, Vector3.zero, "RG_", "BPY"));
+		StartGame(new LevelLayout().AddGrid(Vector3.zero, "RG_", "BPY"));
 		Animator tree = Make<Animator>("Tree", null, false);
 		tree.AddClip("Default", 1f);
 		tree.AddClip("Open", 1f);

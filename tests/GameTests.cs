@@ -8,7 +8,7 @@ public class GameTests : Play
 	// No three touching cubes of a colour, so nothing explodes by itself
 	private static LevelLayout Checkered()
 	{
-		return new LevelLayout().AddGrid(Vector3.zero, Vector3.zero,
+		return new LevelLayout().AddGrid(Vector3.zero,
 			"RG__",
 			"BP_Y",
 			"YO_X");
@@ -81,7 +81,7 @@ public class GameTests : Play
 	[Fact]
 	public void ThreeTouchingCubesOfAColourExplodeAndScore()
 	{
-		StartGame(new LevelLayout().AddGrid(Vector3.zero, Vector3.zero,
+		StartGame(new LevelLayout().AddGrid(Vector3.zero,
 			"RRRG",
 			"GPBY"));
 		Game.Wait(120);

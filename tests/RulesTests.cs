@@ -12,7 +12,7 @@ public class RulesTests : Play
 {
 	private static LevelLayout Level(params string[] rows)
 	{
-		return new LevelLayout().AddGrid(Vector3.zero, Vector3.zero, rows);
+		return new LevelLayout().AddGrid(Vector3.zero, rows);
 	}
 
 	private static int Count(string text, string pattern)
@@ -163,7 +163,7 @@ public class RulesTests : Play
 			"G_B",
 			"_R_",
 			"__G");
-		StartGame(level.AddGrid(new Vector3(3f, 0f, 0f), Vector3.zero,
+		StartGame(level.AddGrid(new Vector3(3f, 0f, 0f),
 			"B__",
 			"___",
 			"___"));
