@@ -6,16 +6,12 @@ public class UIButton : MonoBehaviour
 {
 	public bool isEnabled = true;
 
-	private Sprite normalSprite2DValue;
-
 	public string normalSprite { get; set; }
 
 	public Sprite normalSprite2D
 	{
-		get { return normalSprite2DValue; }
 		set
 		{
-			normalSprite2DValue = value;
 			UI2DSprite sprite = GetComponent<UI2DSprite>();
 			if (sprite != null)
 			{

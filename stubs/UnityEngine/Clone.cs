@@ -11,15 +11,9 @@ namespace UnityEngine
 {
 	static class Cloner
 	{
-		internal static Object Instantiate(Object original, Transform parent, bool worldSpace, bool setPose, Vector3 position, Quaternion rotation)
+		internal static Object Instantiate(Object original, bool setPose, Vector3 position, Quaternion rotation)
 		{
-			GameObject source = original is Component component ? component.gameObject : original as GameObject;
-			if (source == null)
-			{
-				Object copy = original is Material material ? new Material(material) : original.ShallowCopy();
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
+			GameObject source = original is Component component ? component.gameObject : (GameObject)original;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			EngineHost.suspended++;
 			GameObject clone;
@@ -42,11 +36,9 @@ namespace UnityEngine
 						foreach (Transform child in t.children)
 							child.parentTransform = t;
 				clone.name = source.name + "(Clone)";
-				clone.transform.localPosition = worldSpace ? source.transform.position : source.transform.localPosition;
-				clone.transform.localRotation = worldSpace ? source.transform.rotation : source.transform.localRotation;
-				clone.transform.localScale = worldSpace ? source.transform.lossyScale : source.transform.localScale;
-				if (parent != null)
-					clone.transform.SetParent(parent, worldSpace);
+				clone.transform.localPosition = source.transform.position;
+				clone.transform.localRotation = source.transform.rotation;
+				clone.transform.localScale = source.transform.lossyScale;
 				if (setPose)
 				{
 					clone.transform.position = position;

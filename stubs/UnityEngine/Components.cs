@@ -16,8 +16,6 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		float aspectValue;
-		bool aspectSet;
 
 		public static Camera main
 		{
@@ -26,8 +24,7 @@ namespace UnityEngine
 
 		public float aspect
 		{
-			get { return aspectSet ? aspectValue : (float)Screen.width / Screen.height; }
-			set { aspectValue = value; aspectSet = true; }
+			get { return (float)Screen.width / Screen.height; }
 		}
 
 		Vector3 ViewportToLocal(Vector3 viewport, float depth)
@@ -75,20 +72,18 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
 		public float distance { get; internal set; }
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = new RaycastHit();
 			bool found = false;
 			foreach (BoxCollider box in EngineHost.components.OfType<BoxCollider>())
 			{
-				if (!box.enabled || box.destroyed || !box.gameObject.activeInHierarchy || (layerMask & (1 << box.gameObject.layer)) == 0)
+				if (box.destroyed || !box.gameObject.activeInHierarchy || (layerMask & (1 << box.gameObject.layer)) == 0)
 					continue;
 				Vector3 origin = box.transform.InverseTransformPoint(ray.origin);
 				Vector3 direction = box.transform.InverseTransformPoint(ray.origin + ray.direction) - origin;
@@ -112,7 +107,7 @@ namespace UnityEngine
 				if (miss || near > far || near < 0f || near > maxDistance || (found && near >= hitInfo.distance))
 					continue;
 				found = true;
-				hitInfo = new RaycastHit { collider = box, distance = near, point = ray.GetPoint(near) };
+				hitInfo = new RaycastHit { collider = box, distance = near };
 			}
 			return found;
 		}
@@ -129,7 +124,6 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled = true;
 	}
 
 	public class BoxCollider : Collider
@@ -140,15 +134,12 @@ namespace UnityEngine
 
 	public enum ForceMode
 	{
-		Force = 0,
 		Impulse = 1,
-		VelocityChange = 2,
 		Acceleration = 5
 	}
 
 	public enum RigidbodyConstraints
 	{
-		None = 0,
 		FreezeRotation = 112
 	}
 
@@ -156,24 +147,19 @@ namespace UnityEngine
 	{
 		public Vector3 velocity;
 		public bool isKinematic;
-		public float mass = 1f;
 		public RigidbodyConstraints constraints;
 
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+		public void AddForce(Vector3 force, ForceMode mode)
 		{
 			if (isKinematic)
 				return;
-			if (mode == ForceMode.Force)
-				velocity += force * (Time.deltaTime / mass);
-			else if (mode == ForceMode.Acceleration)
+			if (mode == ForceMode.Acceleration)
 				velocity += force * Time.deltaTime;
-			else if (mode == ForceMode.Impulse)
-				velocity += force / mass;
 			else
 				velocity += force;
 		}
 
-		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
 		{
 			AddForce(force, mode);
 		}
@@ -186,9 +172,6 @@ namespace UnityEngine
 
 	public class Collision
 	{
-		public Vector3 relativeVelocity;
-		public GameObject gameObject;
-		public Collider collider;
 	}
 
 	public class Collision2D
@@ -301,12 +284,6 @@ namespace UnityEngine
 			return properties.TryGetValue(property, out value) ? (T)value : otherwise;
 		}
 
-		public Color color
-		{
-			get { return GetColor("_Color"); }
-			set { SetColor("_Color", value); }
-		}
-
 		public Texture mainTexture
 		{
 			get { return GetTexture("_MainTex"); }
@@ -315,7 +292,6 @@ namespace UnityEngine
 
 		public Vector2 mainTextureScale
 		{
-			get { return Get("_MainTex/scale", new Vector2(1f, 1f)); }
 			set { SetTextureScale("_MainTex", value); }
 		}
 
@@ -394,17 +370,8 @@ namespace UnityEngine
 
 	public struct Rect
 	{
-		public float x;
-		public float y;
-		public float width;
-		public float height;
-
 		public Rect(float x, float y, float width, float height)
 		{
-			this.x = x;
-			this.y = y;
-			this.width = width;
-			this.height = height;
 		}
 	}
 

@@ -20,14 +20,13 @@ namespace UnityEngine
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static int suspended;
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
-		static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+		static List<Object> destroyQueue = new List<Object>();
 		static List<KeyValuePair<int, LoadSceneMode>> pendingLoads = new List<KeyValuePair<int, LoadSceneMode>>();
 		static List<AsyncOperation> pendingOperations = new List<AsyncOperation>();
 		static int activeScene;
 		static int creationScene;
 		static bool sceneLoaded;
 		static bool mouseHeld;
-		static HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
 
 		public static void Reset()
 		{
@@ -57,14 +56,9 @@ namespace UnityEngine
 			Time.timeScale = 1f;
 			Time.frameCount = 0;
 			mouseHeld = false;
-			keysHeld.Clear();
 			Input.mousePosition = Vector3.zero;
 			Input.mouseNow = Input.mouseBefore = false;
 			Input.touches = new Touch[0];
-			Input.keysNow.Clear();
-			Screen.width = 720;
-			Screen.height = 1280;
-			AudioListener.pause = false;
 			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			PlayerPrefs.Load();
 		}
@@ -85,14 +79,6 @@ namespace UnityEngine
 			Input.touches = touches;
 		}
 
-		public static void SetKey(KeyCode key, bool down)
-		{
-			if (down)
-				keysHeld.Add(key);
-			else
-				keysHeld.Remove(key);
-		}
-
 		public static void Step(float deltaTime)
 		{
 			if (!sceneLoaded && pendingLoads.Count == 0 && scenes.Count > 0)
@@ -104,7 +90,6 @@ namespace UnityEngine
 			Time.frameCount++;
 			Input.mouseBefore = Input.mouseNow;
 			Input.mouseNow = mouseHeld;
-			Input.keysNow = new HashSet<KeyCode>(keysHeld);
 
 			foreach (Component c in components.ToArray())
 			{
@@ -136,10 +121,10 @@ namespace UnityEngine
 			}
 			CallAll("LateUpdate");
 
-			List<KeyValuePair<Object, float>> due = destroyQueue.Where(d => d.Value <= Time.time).ToList();
-			destroyQueue.RemoveAll(d => d.Value <= Time.time);
-			foreach (KeyValuePair<Object, float> d in due)
-				DestroyNow(d.Key);
+			List<Object> due = destroyQueue.ToList();
+			destroyQueue.Clear();
+			foreach (Object d in due)
+				DestroyNow(d);
 
 			List<KeyValuePair<int, LoadSceneMode>> loads = pendingLoads.ToList();
 			List<AsyncOperation> operations = pendingOperations.ToList();
@@ -228,11 +213,11 @@ namespace UnityEngine
 					coroutine.done = true;
 		}
 
-		internal static void QueueDestroy(Object obj, float delay)
+		internal static void QueueDestroy(Object obj)
 		{
 			if ((object)obj == null)
 				return;
-			destroyQueue.Add(new KeyValuePair<Object, float>(obj, delay > 0f ? Time.time + delay : float.NegativeInfinity));
+			destroyQueue.Add(obj);
 		}
 
 		static void DestroyNow(Object obj)
@@ -487,9 +472,7 @@ namespace UnityEngine
 	{
 		Began,
 		Moved,
-		Stationary,
-		Ended,
-		Canceled
+		Ended
 	}
 
 	public struct Touch
@@ -500,7 +483,6 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
 		W = 119
 	}
 
@@ -508,7 +490,6 @@ namespace UnityEngine
 	{
 		internal static bool mouseNow;
 		internal static bool mouseBefore;
-		internal static HashSet<KeyCode> keysNow = new HashSet<KeyCode>();
 
 		public static Vector3 mousePosition { get; internal set; }
 		public static Touch[] touches { get; internal set; } = new Touch[0];
@@ -531,15 +512,15 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key)
 		{
-			return keysNow.Contains(key);
+			return false;
 		}
 
 	}
 
 	public static class Screen
 	{
-		public static int width { get; set; } = 720;
-		public static int height { get; set; } = 1280;
+		public static int width { get; } = 720;
+		public static int height { get; } = 1280;
 	}
 }
 
@@ -560,9 +541,9 @@ namespace UnityEngine.SceneManagement
 			return EngineHost.QueueLoad(sceneBuildIndex, mode);
 		}
 
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{
-			return EngineHost.QueueLoad(EngineHost.SceneIndex(sceneName), mode);
+			return EngineHost.QueueLoad(EngineHost.SceneIndex(sceneName), LoadSceneMode.Single);
 		}
 
 		public static bool UnloadScene(int sceneBuildIndex)

@@ -139,14 +139,9 @@ namespace UnityEngine
 
 	public struct Vector4
 	{
-		public float x;
-		public float y;
-		public float z;
-		public float w;
-
 		public static implicit operator Vector4(Vector3 v)
 		{
-			return new Vector4 { x = v.x, y = v.y, z = v.z, w = 0f };
+			return new Vector4();
 		}
 	}
 
@@ -179,35 +174,6 @@ namespace UnityEngine
 				(float)(sy * cx * cz - cy * sx * sz),
 				(float)(cy * cx * sz - sy * sx * cz),
 				(float)(cy * cx * cz + sy * sx * sz));
-		}
-
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				double m02 = 2.0 * ((double)x * z + (double)w * y), m22 = 1.0 - 2.0 * ((double)x * x + (double)y * y);
-				double m12 = 2.0 * ((double)y * z - (double)w * x), cx = Math.Sqrt(m02 * m02 + m22 * m22);
-				double ex = Math.Atan2(-m12, cx), ey, ez;
-				if (cx > 1e-6)
-				{
-					ey = Math.Atan2(m02, m22);
-					ez = Math.Atan2(2.0 * ((double)x * y + (double)w * z), 1.0 - 2.0 * ((double)x * x + (double)z * z));
-				}
-				else
-				{
-					// looking straight up or down: the z turn is folded into y
-					ey = Math.Atan2(-2.0 * ((double)x * z - (double)w * y), 1.0 - 2.0 * ((double)y * y + (double)z * z));
-					ez = 0.0;
-				}
-				return new Vector3(Degrees360(ex), Degrees360(ey), Degrees360(ez));
-			}
-		}
-
-		static float Degrees360(double radians)
-		{
-			double d = radians * 180.0 / Math.PI % 360.0;
-			float f = (float)(d < 0 ? d + 360.0 : d);
-			return f == 0f || f >= 360f ? 0f : f;
 		}
 
 		public static Quaternion AngleAxis(float angle, Vector3 axis)

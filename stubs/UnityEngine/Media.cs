@@ -27,11 +27,10 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 		public float spatialBlend;
-		public float reverbZoneMix = 1f;
-		public float dopplerLevel = 1f;
+		public float reverbZoneMix;
+		public float dopplerLevel;
 		bool playing;
 		float startedAt;
 
@@ -86,7 +85,6 @@ namespace UnityEngine
 	{
 		internal string state;
 		public float normalizedTime { get; internal set; }
-		public float length { get; internal set; }
 
 		public bool IsName(string name)
 		{
@@ -98,7 +96,6 @@ namespace UnityEngine
 	{
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
 	}
 
@@ -119,7 +116,6 @@ namespace UnityEngine
 		Clip current;
 		float stateTime;
 		bool eventSent;
-		public float speed = 1f;
 
 		public void AddClip(string state, float length, string eventFunction = null, float eventTime = 0f, Object eventParameter = null)
 		{
@@ -146,15 +142,12 @@ namespace UnityEngine
 
 		AnimatorStateInfo Info()
 		{
-			return new AnimatorStateInfo { state = current?.state, length = current == null ? 0f : current.length,
+			return new AnimatorStateInfo { state = current?.state,
 				normalizedTime = current == null || current.length <= 0f ? 1f : stateTime / current.length };
 		}
 
 		void Enter(Clip clip, float normalizedTime)
 		{
-			if (current != null)
-				foreach (StateMachineBehaviour b in behaviours)
-					b.OnStateExit(this, Info(), 0);
 			current = clip;
 			stateTime = normalizedTime * clip.length;
 			eventSent = false;
@@ -170,7 +163,7 @@ namespace UnityEngine
 			if (current == null)
 				return;
 			Clip playing = current;
-			stateTime += deltaTime * speed;
+			stateTime += deltaTime;
 			foreach (StateMachineBehaviour b in behaviours)
 				b.OnStateUpdate(this, Info(), 0);
 			if (playing == current && playing.eventFunction != null && !eventSent && stateTime >= playing.eventTime)
@@ -223,16 +216,13 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public float duration = 1f;
-		public bool loop;
-		public bool playOnAwake = true;
-		public float startSpeed = 5f;
+		public float startSpeed;
 		bool playing;
 		float elapsed;
 
 		internal override void OnEngineEnable()
 		{
-			if (playOnAwake)
-				Play(false);
+			Play(false);
 		}
 
 		internal override void OnEngineDisable()
@@ -248,7 +238,7 @@ namespace UnityEngine
 		internal void Advance(float deltaTime)
 		{
 			elapsed += deltaTime;
-			if (!loop && elapsed >= duration)
+			if (elapsed >= duration)
 				playing = false;
 		}
 
@@ -256,8 +246,6 @@ namespace UnityEngine
 		{
 			return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 		}
-
-		public bool isPlaying { get { return playing; } }
 
 		public void Play(bool withChildren = true)
 		{
@@ -268,15 +256,15 @@ namespace UnityEngine
 			}
 		}
 
-		public void Stop(bool withChildren = true)
+		public void Stop()
 		{
-			foreach (ParticleSystem system in Systems(withChildren))
+			foreach (ParticleSystem system in Systems(true))
 				system.playing = false;
 		}
 
-		public bool IsAlive(bool withChildren = true)
+		public bool IsAlive()
 		{
-			return Systems(withChildren).Any(s => s.playing);
+			return Systems(true).Any(s => s.playing);
 		}
 	}
 }

@@ -49,14 +49,9 @@ namespace UnityEngine
 			return base.GetHashCode();
 		}
 
-		public override string ToString()
+		public static void Destroy(Object obj)
 		{
-			return name + " (" + GetType().FullName + ")";
-		}
-
-		public static void Destroy(Object obj, float t = 0f)
-		{
-			EngineHost.QueueDestroy(obj, t);
+			EngineHost.QueueDestroy(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -72,32 +67,12 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			return (T)Cloner.Instantiate(original, null, true, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, false, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
+			return (T)Cloner.Instantiate(original, false, Vector3.zero, Quaternion.identity);
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			return (T)Cloner.Instantiate(original, null, true, true, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, true, true, position, rotation);
-		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return FindObjectsOfType<T>().FirstOrDefault();
+			return (T)Cloner.Instantiate(original, true, position, rotation);
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
@@ -107,8 +82,6 @@ namespace UnityEngine
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			if (type == typeof(GameObject))
-				return EngineHost.objects.Where(g => g.activeInHierarchy).ToArray();
 			return EngineHost.components.Where(c => type.IsInstanceOfType(c) && !c.destroyed && c.gameObject.activeInHierarchy).ToArray();
 		}
 	}
@@ -188,12 +161,12 @@ namespace UnityEngine
 			return components.Where(c => !c.destroyed).OfType<T>().ToArray();
 		}
 
-		public T GetComponentInChildren<T>(bool includeInactive = false)
+		public T GetComponentInChildren<T>()
 		{
-			return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+			return GetComponentsInChildren<T>(false).FirstOrDefault();
 		}
 
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			List<T> found = new List<T>();
 			CollectInChildren(this, includeInactive, found);
@@ -259,7 +232,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
+		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
 	}

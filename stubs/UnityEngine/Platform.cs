@@ -27,7 +27,7 @@ namespace UnityEngine
 			{
 				foreach (JsonProperty kind in document.RootElement.EnumerateObject())
 					foreach (JsonProperty entry in kind.Value.EnumerateObject())
-						values[entry.Name] = kind.Name == "int" ? entry.Value.GetInt32() : kind.Name == "float" ? entry.Value.GetSingle() : (object)entry.Value.GetString();
+						values[entry.Name] = kind.Name == "int" ? entry.Value.GetInt32() : (object)entry.Value.GetString();
 			}
 		}
 
@@ -39,7 +39,6 @@ namespace UnityEngine
 			Dictionary<string, Dictionary<string, object>> file = new Dictionary<string, Dictionary<string, object>>
 			{
 				{ "int", values.Where(v => v.Value is int).ToDictionary(v => v.Key, v => v.Value) },
-				{ "float", values.Where(v => v.Value is float).ToDictionary(v => v.Key, v => v.Value) },
 				{ "string", values.Where(v => v.Value is string).ToDictionary(v => v.Key, v => v.Value) }
 			};
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(file, new JsonSerializerOptions { WriteIndented = true }));
@@ -58,10 +57,8 @@ namespace UnityEngine
 		}
 
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
-		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
+		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static bool HasKey(string key) { return values.ContainsKey(key); }
 
@@ -81,21 +78,18 @@ namespace UnityEngine
 	public enum NetworkReachability
 	{
 		NotReachable,
-		ReachableViaCarrierDataNetwork,
 		ReachableViaLocalAreaNetwork
 	}
 
 	public enum StackTraceLogType
 	{
-		None,
-		ScriptOnly,
-		Full
+		None
 	}
 
 	public static class Application
 	{
-		public static int targetFrameRate = -1;
-		public static StackTraceLogType stackTraceLogType = StackTraceLogType.ScriptOnly;
+		public static int targetFrameRate;
+		public static StackTraceLogType stackTraceLogType;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static bool isPlaying { get { return true; } }
@@ -137,7 +131,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class WWW : IDisposable
+	public class WWW
 	{
 		static HttpClient client = new HttpClient();
 		volatile bool done;
@@ -202,7 +196,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class AndroidJavaObject : IDisposable
+	public class AndroidJavaObject
 	{
 		protected string className;
 
@@ -210,10 +204,10 @@ namespace UnityEngine
 		{
 		}
 
-		public AndroidJavaObject(string className, params object[] args)
+		public AndroidJavaObject(string className)
 		{
 			this.className = className;
-			Console.WriteLine("[android] new " + className + "(" + Arguments(args) + ")");
+			Console.WriteLine("[android] new " + className + "()");
 		}
 
 		protected static string Arguments(object[] args)
@@ -253,7 +247,6 @@ namespace UnityEngine
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public class PropertyAttribute : Attribute
 	{
 	}
@@ -277,12 +270,10 @@ namespace UnityEngine
 	{
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public class SerializeField : Attribute
 	{
 	}
 
-	[AttributeUsage(AttributeTargets.Class)]
 	public class ExecuteInEditMode : Attribute
 	{
 	}

@@ -5,13 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space
-	{
-		World,
-		Self
-	}
-
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform parentTransform;
 		internal List<Transform> children = new List<Transform>();
@@ -46,18 +40,6 @@ namespace UnityEngine
 		public IEnumerator GetEnumerator()
 		{
 			return children.ToArray().GetEnumerator();
-		}
-
-		public Transform Find(string n)
-		{
-			Transform current = this;
-			foreach (string part in n.Split('/'))
-			{
-				current = current.children.Find(c => c.name == part);
-				if (current == null)
-					return null;
-			}
-			return current;
 		}
 
 		public void SetParent(Transform newParent)
@@ -106,23 +88,7 @@ namespace UnityEngine
 			get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
-		}
-
-		public Vector3 forward
-		{
-			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
-		}
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		public Vector3 up { get { return rotation * Vector3.up; } }
 
@@ -149,51 +115,6 @@ namespace UnityEngine
 		public Vector3 InverseTransformDirection(Vector3 direction)
 		{
 			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
-
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self)
-				localRotation = localRotation * q;
-			else
-				rotation = q * rotation;
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			if (relativeTo == Space.Self)
-				localRotation = localRotation * q;
-			else
-				rotation = q * rotation;
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
-		}
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			LookAt(worldPosition, Vector3.up);
 		}
 	}
 }
