@@ -33,18 +33,20 @@ public static partial class Scenes
 		uiCamera.gameObject.AddComponent<UICamera>();
 		uiCamera.gameObject.AddComponent<ControlMultiTouchScript>();
 
-		game.globalPanelScript = BuildGlobalPanel(root);
-		game.titlePanel = BuildTitlePanel(root);
+		game.globalPanelScript = BuildGlobalPanel(root, game);
+		game.titlePanel = BuildTitlePanel(root, game);
 		BuildShopPanel(root);
 		BuildDramemexGamesPanel(root);
 		game.optionsPanel = BuildOptionsPanel(root);
+		// The global panel's options button, once the options panel stands
+		Button("OptionsButton", game.globalPanelScript.transform, 440, -880, "UI_button_options", game.optionsPanel, "Open");
 		game.tutorial = Sprite2D("Tutorial", root, 0, 0, screenWidth, screenHeight);
 		BuildAlertPanel(root);
 		BuildDramemexAdPanel(root);
 		BuildFadePanel(root);
 	}
 
-	private static GlobalPanelScript BuildGlobalPanel(Transform root)
+	private static GlobalPanelScript BuildGlobalPanel(Transform root, GameControllerScript game)
 	{
 		GlobalPanelScript panel = Panel<GlobalPanelScript>("GlobalPanel", root);
 
@@ -57,13 +59,12 @@ public static partial class Scenes
 		tokens.changeInfoLabel = Label("Info", tokens.changeObject.transform, 0, -30, "");
 		panel.tokenDisplay = tokens;
 
-		panel.dramemexButton = Button("DramemexButton", panel.transform, 440, 880, "UI_button_dramemex");
+		panel.dramemexButton = Button("DramemexButton", panel.transform, 440, 880, "UI_button_dramemex", game, "PushState", EGameState.DramemexGames);
 		Size(panel.dramemexButton.gameObject.AddComponent<UI2DSprite>(), 120, 120);
-		Button("OptionsButton", panel.transform, 440, -880, "UI_button_options");
 		return panel;
 	}
 
-	private static TitlescreenPanelScript BuildTitlePanel(Transform root)
+	private static TitlescreenPanelScript BuildTitlePanel(Transform root, GameControllerScript game)
 	{
 		TitlescreenPanelScript panel = Panel<TitlescreenPanelScript>("TitlePanel", root);
 		panel.openStaggerTime = 0.1f;
@@ -76,14 +77,14 @@ public static partial class Scenes
 		AutoLayoutScript layout = Make<AutoLayoutScript>("Buttons", panel.optionsBar.transform);
 		layout.spaceMultiplier = 40;
 		Transform buttons = layout.transform;
-		panel.soundButton = Button("SoundButton", buttons, -360, 0, "UI_button_sound_off");
-		panel.googlePlayButton = Button("GooglePlayButton", buttons, -120, 0, "UI_button_googleplay_in");
-		panel.rateButton = Button("RateButton", buttons, 120, 0, "UI_button_rate");
-		panel.leaderboardButton = Button("LeaderboardButton", buttons, 360, 0, "UI_button_leaderboard");
+		panel.soundButton = Button("SoundButton", buttons, -360, 0, "UI_button_sound_off", panel, "OnSoundButton");
+		panel.googlePlayButton = Button("GooglePlayButton", buttons, -120, 0, "UI_button_googleplay_in", panel, "OnGooglePlayButton");
+		panel.rateButton = Button("RateButton", buttons, 120, 0, "UI_button_rate", panel, "OnRatePress");
+		panel.leaderboardButton = Button("LeaderboardButton", buttons, 360, 0, "UI_button_leaderboard", panel, "OnLeaderboardPress");
 
 		panel.startIconBar = Bar("StartIconBar", t, UIBarSliderScript.ESide.Left, 0, -150, screenWidth, 400);
-		Button("StartButton", panel.startIconBar.transform, -150, 0, "UI_button_play");
-		UIButton shop = Button("ShopButton", panel.startIconBar.transform, 250, 0, "UI_button_shop");
+		Button("StartButton", panel.startIconBar.transform, -150, 0, "UI_button_play", game, "SetState", EGameState.Ingame);
+		UIButton shop = Button("ShopButton", panel.startIconBar.transform, 250, 0, "UI_button_shop", panel, "OnOpenShopPress");
 		panel.shopButton = shop.gameObject.AddComponent<UI2DSprite>();
 		panel.shopButtonAlert = Label("Alert", shop.transform, 60, 60, "!").gameObject;
 
@@ -105,18 +106,18 @@ public static partial class Scenes
 
 		panel.optionsBar = Bar("OptionsBar", panel.transform, UIBarSliderScript.ESide.Bottom, 0, -700, screenWidth, 300);
 		Transform t = panel.optionsBar.transform;
-		Button("ExitButton", t, -400, 0, "UI_button_back");
-		panel.restoreButton = Button("RestoreButton", t, -240, 0, "UI_button_restore").gameObject;
-		panel.noAdsButton = Button("NoAdsButton", t, -80, 0, "UI_button_noads").gameObject;
-		Button("FreeTokensButton", t, 80, 0, "UI_button_freetokens");
-		Button("FacebookButton", t, 240, 0, "UI_button_facebook");
-		Button("TwitterButton", t, 400, 0, "UI_button_twitter");
+		Button("ExitButton", t, -400, 0, "UI_button_back", panel, "OnExitShopPress");
+		panel.restoreButton = Button("RestoreButton", t, -240, 0, "UI_button_restore", panel, "OnRestoreIAPPress").gameObject;
+		panel.noAdsButton = Button("NoAdsButton", t, -80, 0, "UI_button_noads", panel, "OnNoAds").gameObject;
+		Button("FreeTokensButton", t, 80, 0, "UI_button_freetokens", AdControllerScript.instance, "DisplayVideoAd");
+		Button("FacebookButton", t, 240, 0, "UI_button_facebook", panel, "OnFacebookPress");
+		Button("TwitterButton", t, 400, 0, "UI_button_twitter", panel, "OnTwitterPress");
 
 		// The item prefab: image, name, price under the lock, and "selected" when selected
 		ShopItemScript item = Make<ShopItemScript>("ShopItem", PrefabHolder("ShopItemPrefab"));
 		Size(item.gameObject.AddComponent<UIWidget>(), 220, 260);
 		item.gameObject.AddComponent<UIDragScrollView>();
-		item.gameObject.AddComponent<UIButton>();
+		item.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(item, "OnItemSelected"));
 		item.itemSprite = Sprite2D("Image", item.transform, 0, 20, 200, 200);
 		item.itemNameLabel = Label("Name", item.transform, 0, -110, "");
 		item.lockedRoot = Sprite2D("Locked", item.transform, 0, 20, 200, 200).gameObject;
@@ -136,16 +137,16 @@ public static partial class Scenes
 
 		panel.optionsBar = Bar("OptionsBar", panel.transform, UIBarSliderScript.ESide.Bottom, 0, -700, screenWidth, 300);
 		Transform t = panel.optionsBar.transform;
-		Button("ExitButton", t, -300, 0, "UI_button_back");
-		Button("RestoreButton", t, -100, 0, "UI_button_restore");
-		Button("FacebookButton", t, 100, 0, "UI_button_facebook");
-		Button("TwitterButton", t, 300, 0, "UI_button_twitter");
+		Button("ExitButton", t, -300, 0, "UI_button_back", panel, "OnExitShopPress");
+		Button("RestoreButton", t, -100, 0, "UI_button_restore", panel, "OnRestoreIAPPress");
+		Button("FacebookButton", t, 100, 0, "UI_button_facebook", panel, "OnFacebookPress");
+		Button("TwitterButton", t, 300, 0, "UI_button_twitter", panel, "OnTwitterPress");
 
 		// The item prefab: the game's banner and its text
 		GameItemScript item = Make<GameItemScript>("GameItem", PrefabHolder("GameItemPrefab"));
 		Size(item.gameObject.AddComponent<UIWidget>(), 1000, 240);
 		item.gameObject.AddComponent<UIDragScrollView>();
-		item.gameObject.AddComponent<UIButton>();
+		item.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(item, "OnItemSelected"));
 		item.bannerTexture = Size(Make<UITexture>("Banner", item.transform), 1000, 200);
 		item.infoLabel = Label("Info", item.transform, 0, -100, "");
 		panel.gameItemPrefab = item;
@@ -159,20 +160,20 @@ public static partial class Scenes
 		// Opens at once (its open order is empty), so its buttons sit on the panel and the bar only slides off
 		panel.optionsBar = Bar("OptionsBar", panel.transform, UIBarSliderScript.ESide.Left, 0, 0, 800, 1400);
 		Transform t = panel.transform;
-		Button("BackButton", t, 0, 560, "UI_button_back");
-		Button("RestartButton", t, 0, 400, "UI_button_restart");
-		panel.musicButton = Button("MusicButton", t, -150, 240, "UI_button_music");
-		panel.sfxButton = Button("SFXButton", t, 150, 240, "UI_button_sound");
-		panel.googlePlayButton = Button("GooglePlayButton", t, 0, 80, "UI_button_signin");
-		Button("MoreGamesButton", t, 0, -80, "UI_button_moregames");
-		Button("FacebookButton", t, -150, -240, "UI_button_facebook");
-		Button("TwitterButton", t, 150, -240, "UI_button_twitter");
-		Button("DeleteButton", t, 0, -400, "UI_button_delete");
+		Button("BackButton", t, 0, 560, "UI_button_back", panel, "OnOptionsButton");
+		Button("RestartButton", t, 0, 400, "UI_button_restart", panel, "OnRestart");
+		panel.musicButton = Button("MusicButton", t, -150, 240, "UI_button_music", panel, "OnMusicButton");
+		panel.sfxButton = Button("SFXButton", t, 150, 240, "UI_button_sound", panel, "OnSFXButton");
+		panel.googlePlayButton = Button("GooglePlayButton", t, 0, 80, "UI_button_signin", panel, "OnGooglePlayButton");
+		Button("MoreGamesButton", t, 0, -80, "UI_button_moregames", panel, "OnMoreGames");
+		Button("FacebookButton", t, -150, -240, "UI_button_facebook", panel, "OnFacebookButton");
+		Button("TwitterButton", t, 150, -240, "UI_button_twitter", panel, "OnTwitterButton");
+		Button("DeleteButton", t, 0, -400, "UI_button_delete", panel, "OnDeletePress");
 
 		// Debug toggles
-		Button("WipeSaveButton", t, -250, -560, "UI_button_debug");
-		Button("AllLevelsCompleteButton", t, 0, -560, "UI_button_debug");
-		Button("UnlockWorldsButton", t, 250, -560, "UI_button_debug");
+		Button("WipeSaveButton", t, -250, -560, "UI_button_debug", panel, "OnWipeSave");
+		Button("AllLevelsCompleteButton", t, 0, -560, "UI_button_debug", panel, "OnAllLevelsComplete");
+		Button("UnlockWorldsButton", t, 250, -560, "UI_button_debug", panel, "OnUnlockWorlds");
 		return panel;
 	}
 
@@ -183,8 +184,8 @@ public static partial class Scenes
 		Sprite2D("Background", alert.transform, 0, 0, 900, 700);
 		alert.title = Label("Title", alert.transform, 0, 250, "");
 		alert.description = Label("Description", alert.transform, 0, 50, "");
-		alert.tickButton = Button("TickButton", alert.transform, 200, -220, "UI_button_tick").gameObject;
-		alert.crossButton = Button("CrossButton", alert.transform, -200, -220, "UI_button_cross").gameObject;
+		alert.tickButton = Button("TickButton", alert.transform, 200, -220, "UI_button_tick", alert, "OnTick").gameObject;
+		alert.crossButton = Button("CrossButton", alert.transform, -200, -220, "UI_button_cross", alert, "OnCross").gameObject;
 	}
 
 	private static void BuildDramemexAdPanel(Transform root)
@@ -192,8 +193,8 @@ public static partial class Scenes
 		DramemexAdPanelScript ad = Make<UIPanel>("DramemexAdPanel", root).gameObject.AddComponent<DramemexAdPanelScript>();
 		ad.adTexture = Size(Make<UITexture>("AdImage", ad.transform), 1000, 1500);
 		ad.startupText = Label("StartupText", ad.transform, 0, 820, "");
-		Button("ViewButton", ad.transform, 200, -820, "UI_button_view");
-		Button("CancelButton", ad.transform, -200, -820, "UI_button_cross");
+		Button("ViewButton", ad.transform, 200, -820, "UI_button_view", ad, "PressedViewAd");
+		Button("CancelButton", ad.transform, -200, -820, "UI_button_cross", ad, "PressedCancel");
 	}
 
 	private static void BuildFadePanel(Transform root)
@@ -222,11 +223,13 @@ public static partial class Scenes
 		return bar;
 	}
 
-	private static UIButton Button(string name, Transform parent, float x, float y, string sprite)
+	// A button whose onClick calls method on target with the arguments given
+	private static UIButton Button(string name, Transform parent, float x, float y, string sprite, MonoBehaviour target, string method, params object[] args)
 	{
 		UIButton button = Make<UIButton>(name, parent);
 		button.transform.localPosition = new Vector3(x, y, 0);
 		button.normalSprite = sprite;
+		button.onClick.Add(new EventDelegate(target, method, args));
 		return button;
 	}
 

@@ -70,9 +70,9 @@ public static class Game
 		Wait(1);
 	}
 
-	// A tap on the button whose onClick calls Type.Method on the i-th live component of that type: "Type[#i].Method"
-	// (a private handler too, as a button's message reaches it)
-	public static object Press(string target, params string[] args)
+	// A tap on the i-th button on screen whose onClick calls Type.Method (with those arguments, when given):
+	// "Type[#i].Method"; false, and nothing called, when there is none
+	public static bool Press(string target, params string[] args)
 	{
 		string typeName = target.Substring(0, target.LastIndexOf('.'));
 		string methodName = target.Substring(target.LastIndexOf('.') + 1);
@@ -82,29 +82,21 @@ public static class Game
 			index = int.Parse(typeName.Substring(typeName.IndexOf('#') + 1));
 			typeName = typeName.Substring(0, typeName.IndexOf('#'));
 		}
-		Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
-		if (type == null)
+		UIButton button = UnityEngine.Object.FindObjectsOfType<UIButton>()
+			.Where(b => b.isEnabled && Seen(b) && b.onClick.Any(d => d.target != null && d.target.GetType().Name == typeName && d.methodName == methodName
+				&& (args.Length == 0 || args.SequenceEqual(d.parameters.Select(p => p.ToString())))))
+			.ElementAtOrDefault(index);
+		if (button == null)
 		{
-			throw new ArgumentException("no such type: " + typeName);
+			Console.WriteLine("no button on screen calls " + target + " " + string.Join(" ", args));
+			return false;
 		}
-		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
-			.First(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
-		object component = method.IsStatic ? null : Live(type)[index];
-		ParameterInfo[] parameters = method.GetParameters();
-		object[] values = new object[parameters.Length];
-		for (int i = 0; i < parameters.Length; i++)
-		{
-			Type parameterType = parameters[i].ParameterType;
-			values[i] = i >= args.Length ? parameters[i].DefaultValue
-				: parameterType.IsEnum ? Enum.Parse(parameterType, args[i])
-				: Convert.ChangeType(args[i], parameterType);
-		}
-		object result = method.Invoke(component, values);
+		button.gameObject.SendMessage("OnClick");
 		Wait(1);
-		return result;
+		return true;
 	}
 
-	// Live components of a type, those on closed panels too, as a button's onClick holds them
+	// Live components of a type, those on closed panels too
 	public static List<Component> Live(Type type)
 	{
 		return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root).Distinct()
@@ -158,12 +150,12 @@ public static class Game
 		return text.ToString();
 	}
 
-	// Not under a faded-out widget or panel
+	// Not under a faded-out widget or a closed panel
 	static bool Seen(Component c)
 	{
 		for (Transform t = c.transform; t != null; t = t.parent)
 		{
-			if (t.GetComponents<UIRect>().Any(r => r.alpha <= 0f))
+			if (t.GetComponents<UIRect>().Any(r => r.alpha <= 0f) || t.GetComponents<PanelScript>().Any(p => p.GetPanelState() == PanelScript.EState.Closed))
 			{
 				return false;
 			}

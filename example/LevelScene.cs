@@ -168,6 +168,8 @@ public static partial class Scenes
 
 		int offsetX = -((grid.sizeX - 1) / 2);
 		int offsetY = -((grid.sizeY - 1) / 2);
+		// The grid stands at the centre of its cells
+		grid.transform.localPosition = new Vector3((grid.sizeX - 1) / 2f + offsetX, 0, (grid.sizeY - 1) / 2f + offsetY);
 		for (int y = 0; y < rows.Length; y++)
 		{
 			for (int x = 0; x < rows[y].Length; x++)

@@ -33,12 +33,12 @@ public static class Program
 				switch (words[0])
 				{
 					case "wait": Game.Wait(int.Parse(words[1])); break;
-					case "roll": Game.Roll(int.Parse(words[1]), int.Parse(words[2]), words[3]); break;
+					case "roll": Game.Roll(int.Parse(words[1]), int.Parse(words[2]), words[3], words.Length > 4 ? int.Parse(words[4]) : 0); break;
 					case "tap": Game.Tap(); break;
 					case "press": Game.Press(words[1], words[2..]); break;
 					case "show": Console.Write(Game.Show()); break;
 					case "quit": return 0;
-					default: Console.WriteLine("commands: wait N, roll X Y left|right|forward|back, tap, press Type[#i].Method [args], show, quit"); break;
+					default: Console.WriteLine("commands: wait N, roll X Y left|right|forward|back [GRID], tap, press Type[#i].Method [args], show, quit"); break;
 				}
 			}
 			catch (Exception e)

@@ -218,7 +218,8 @@ public class DramemexTests : Play, IDisposable
 		WaitFor(() => !AdShown());
 
 		GameControllerScript.instance.AwardTokens(5, "");
-		Game.Press("AdControllerScript.DisplayVideoAd");
+		AdControllerScript.instance.DisplayVideoAd();
+		Game.Wait(1);
 		Assert.Equal(10 + 50, SaveDataScript.instance.GetTokens());
 		Assert.False(GameControllerScript.instance.titlePanel.timeTillChristmasDisplay.activeSelf);
 

@@ -127,6 +127,20 @@ public class MenuTests : Play
 
 		Game.Press("OptionsPanelScript.Open");
 		Game.Wait(30);
+		AudioSource music = MusicControllerScript.instance.GetComponent<AudioSource>();
+		Game.Press("OptionsPanelScript.OnMusicButton");
+		Assert.True(music.isPlaying);
+		Game.Press("OptionsPanelScript.OnSFXButton");
+		Assert.Contains("<UI_button_music> <UI_button_sound>", Game.Show());
+		Game.Press("OptionsPanelScript.OnMusicButton");
+		Assert.False(music.isPlaying);
+		Assert.Contains("<UI_button_music_off> <UI_button_sound>", Game.Show());
+		Game.Press("OptionsPanelScript.OnGooglePlayButton");
+		Assert.Contains("<UI_button_signout>", Game.Show());
+		Game.Press("OptionsPanelScript.OnGooglePlayButton");
+		Assert.False(SocialControllerScript.instance.authenticated);
+		Game.Press("OptionsPanelScript.OnFacebookButton");
+		Assert.Equal("https://www.facebook.com/examplestudio", LastURL);
 		Game.Press("OptionsPanelScript.OnMoreGames");
 		Assert.Equal("market://search?q=pub:Example Studio Ltd", LastURL);
 		Game.Press("OptionsPanelScript.OnTwitterButton");
@@ -142,6 +156,36 @@ public class MenuTests : Play
 		Assert.Equal(0, Save.GetTokens());
 		Assert.True(Save.MusicEnabled());
 		Assert.Equal(EGameState.Title, Controller.state);
+	}
+
+	// Opened on the title, back and restart close the options and leave the title open, no game started
+	[Fact]
+	public void OptionsOpenedOnTheTitleCloseOnBackAndOnRestart()
+	{
+		StartOnTitle();
+		foreach (string button in new[] { "OptionsPanelScript.OnOptionsButton", "OptionsPanelScript.OnRestart" })
+		{
+			Game.Press("OptionsPanelScript.Open");
+			Game.Wait(30);
+			Game.Press(button);
+			Game.Wait(60);
+			Assert.Equal(EGameState.Title, Controller.state);
+			Assert.Equal(PanelScript.EState.Closed, Controller.optionsPanel.GetPanelState());
+			Assert.Equal(PanelScript.EState.Open, Title.GetPanelState());
+		}
+	}
+
+	// A tap reaches only a button on screen: not a hidden one, one on a closed panel, or a method that no button names
+	[Fact]
+	public void OnlyAButtonOnScreenIsPressed()
+	{
+		StartOnTitle();
+		Assert.False(Game.Press("TitlescreenPanelScript.OnLeaderboardPress"));
+		Assert.False(Game.Press("OptionsPanelScript.OnDeletePress"));
+		Assert.False(Game.Press("SaveDataScript.SetIAPPurchaseItem", "NoAds", "true"));
+
+		Game.Press("TitlescreenPanelScript.OnGooglePlayButton");
+		Assert.Contains("[gpg] showing leaderboard", Printed(() => Game.Press("TitlescreenPanelScript.OnLeaderboardPress")));
 	}
 
 	[Fact]
@@ -173,12 +217,14 @@ public class MenuTests : Play
 		Assert.True(crossed);
 
 		FadePanelScript fade = FadePanelScript.instance;
-		Game.Press("FadePanelScript.SetState", "FadeOn");
+		fade.SetState(FadePanelScript.EState.FadeOn);
+		Game.Wait(1);
 		Game.Wait(29);
 		Assert.Equal(0.5f, fade.GetComponent<UIPanel>().alpha, 2);
 		Game.Wait(31);
 		Assert.Equal(FadePanelScript.EState.On, fade.state);
-		Game.Press("FadePanelScript.SetState", "FadeOff");
+		fade.SetState(FadePanelScript.EState.FadeOff);
+		Game.Wait(1);
 		Game.Wait(60);
 		Assert.False(fade.gameObject.activeSelf);
 	}
@@ -389,6 +435,7 @@ public class MenuTests : Play
 	{
 		StartOnTitle();
 		Save.SetTokens(30);
+		Game.Press("OptionsPanelScript.Open");
 		Game.Press("OptionsPanelScript.OnAllLevelsComplete");
 		Game.Press("OptionsPanelScript.OnUnlockWorlds");
 		Game.Press("OptionsPanelScript.OnUnlockWorlds");

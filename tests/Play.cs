@@ -16,7 +16,10 @@ public abstract class Play : IDisposable
 		ForgetAccount();
 	}
 
-	protected void Start(LevelLayout level = null, string serverURL = null)
+	// Without a config server of its own a test points the game at an address on this machine that nothing serves
+	protected const string noServer = "http://127.0.0.1:9/";
+
+	protected void Start(LevelLayout level = null, string serverURL = noServer)
 	{
 		Directory.CreateDirectory(data);
 		Scenes.level = level ?? LevelLayout.Default();

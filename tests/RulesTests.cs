@@ -157,22 +157,21 @@ public class RulesTests : Play
 	}
 
 	[Fact]
-	public void ACubeRollsOntoATouchingGridAndAMatchCountsAcrossTheSeam()
+	public void ACubeRollsOntoATouchingGridOfAnotherSizeAndAMatchCountsAcrossTheSeam()
 	{
 		LevelLayout level = Level(
-			"G_B",
-			"_R_",
-			"__G");
-		StartGame(level.AddGrid(new Vector3(3f, 0f, 0f),
-			"B__",
 			"___",
-			"___"));
+			"_RR",
+			"__G");
+		StartGame(level.AddGrid(new Vector3(2f, 0f, 0f),
+			"_Y",
+			"__"));
 		Game.Roll(2, 2, "right");
 		Game.Wait(30);
 		Assert.Equal("..", Top(2, 2));
-		Assert.Equal("P ", Top(0, 2, 1));
+		Assert.Equal("P ", Top(0, 1, 1));
 
-		Game.Roll(1, 1, "back");
+		Game.Roll(1, 0, "left", 1);
 		Game.Wait(60);
 		Assert.Equal(2, Game.Grid(0).score);
 		Assert.Equal(1, Game.Grid(1).score);

@@ -44,9 +44,11 @@ public class ServiceTests : Play, IDisposable
 		Game.Wait(120);
 	}
 
-	// Another device of the same account saves its snapshot
-	static void Cloud(string json)
+	// Another device of the same account saves its snapshot to the cloud that this device keeps
+	void Cloud(string json)
 	{
+		Directory.CreateDirectory(data);
+		EngineHost.dataFolder = data;
 		PlayGameServices.saveSnapshot("cloudsyncdata", true, Encoding.UTF8.GetBytes(json), "", GPGSnapshotConflictPolicy.LastKnownGood);
 	}
 
@@ -90,6 +92,29 @@ public class ServiceTests : Play, IDisposable
 		Title();
 		Assert.False(SocialControllerScript.instance.authenticated);
 		Assert.DoesNotContain("silent", Printed());
+	}
+
+	// The account and the cloud are the device's (its data folder): they outlive the game's own data
+	[Fact]
+	public void TheAccountAndItsCloudSaveOutliveTheGamesDataOnTheirDevice()
+	{
+		Title();
+		Game.Press("TitlescreenPanelScript.OnGooglePlayButton");
+		SaveDataScript.instance.SetScore(900);
+		SaveDataScript.instance.Save();
+		Game.Wait(1);
+
+		string otherDevice = Path.Combine(data, "other");
+		Directory.CreateDirectory(otherDevice);
+		Game.Start(otherDevice, noServer, 7);
+		Game.Wait(120);
+		Assert.False(SocialControllerScript.instance.authenticated);
+
+		File.Delete(Path.Combine(data, "prefs.json"));
+		Printed();
+		Title();
+		Assert.Contains("[gpg] signed in silently", Printed());
+		Assert.Equal(900, SaveDataScript.instance.GetScore());
 	}
 
 	[Fact]
@@ -184,7 +209,8 @@ public class ServiceTests : Play, IDisposable
 	{
 		Title(product);
 		AdControllerScript.instance.DisplayInterstitialAd();
-		Game.Press("AdControllerScript.DisplayVideoAd");
+		AdControllerScript.instance.DisplayVideoAd();
+		Game.Wait(1);
 		AdControllerScript.instance.EnableBannerAds(true);
 
 		string output = Printed();

@@ -77,6 +77,44 @@ public class OptionsPanelScript : PanelScript
 			return;
 		
 		SFXControllerScript.instance.PlaySound (ESound.Click, 1.0f);
+		FlurryControllerScript.instance.LogEvent ("FacebookLink");
+		Application.OpenURL (facebookLink);
+	}
+	
+	public void OnMusicButton ()
+	{
+		if (GetPanelState () != EState.Open)
+			return;
+		
+		SFXControllerScript.instance.PlaySound (ESound.Click, 1.0f);
+		SaveDataScript.instance.SetMusicEnabled (!SaveDataScript.instance.MusicEnabled ());
+		if (SaveDataScript.instance.MusicEnabled ())
+			MusicControllerScript.instance.PlayMusic (EMusic.IngameMusic);
+		else
+			MusicControllerScript.instance.StopMusic ();
+		UpdateMusicAndSFXButtons ();
+	}
+	
+	public void OnSFXButton ()
+	{
+		if (GetPanelState () != EState.Open)
+			return;
+		
+		SaveDataScript.instance.SetSFXEnabled (!SaveDataScript.instance.SFXEnabled ());
+		SFXControllerScript.instance.PlaySound (ESound.Click, 1.0f);
+		UpdateMusicAndSFXButtons ();
+	}
+	
+	public void OnGooglePlayButton ()
+	{
+		if (GetPanelState () != EState.Open)
+			return;
+		
+		SFXControllerScript.instance.PlaySound (ESound.Click, 1.0f);
+		if (SocialControllerScript.instance.authenticated)
+			SocialControllerScript.instance.GooglePlaySignOut ();
+		else
+			SocialControllerScript.instance.GooglePlaySignIn ();
 	}
 	
 	void OnApplicationPause (bool isInPause)

@@ -1,9 +1,12 @@
 // Stand-in for Prime31's Google Play Games plugin (PlayGameServices, GPGManager, GPGSnapshot): there is no Google account
 // or server; an explicit sign-in succeeds while the device is online (Application.internetReachability), a silent one
-// only once an explicit one has happened in this process, an achievement unlocks only while signed in, scores and screens
-// are printed, and snapshots are kept in memory with their time. Events are raised at once.
+// only while the account an explicit one chose is kept (until signOut), an achievement unlocks only while signed in,
+// scores and screens are printed. The chosen account and the snapshots with their time are the device's: kept in a file
+// beside the PlayerPrefs file, so a restart keeps them. Events are raised at once.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 using UnityEngine;
 
 namespace Prime31
@@ -39,9 +42,29 @@ namespace Prime31
 
 	public static class PlayGameServices
 	{
-		static bool signedIn = false;	// an account was chosen by an explicit sign-in (until signOut)
 		static HashSet<string> unlockedAchievements = new HashSet<string>();
-		static Dictionary<string, GPGSnapshot> snapshots = new Dictionary<string, GPGSnapshot>();
+
+		// What the device keeps: read at each use, written at each change
+		class Device
+		{
+			public bool signedIn;	// an account was chosen by an explicit sign-in (until signOut)
+			public Dictionary<string, GPGSnapshot> snapshots = new Dictionary<string, GPGSnapshot>();
+		}
+
+		static readonly JsonSerializerOptions withFields = new JsonSerializerOptions { IncludeFields = true };
+
+		static string FilePath { get { return EngineHost.dataFolder == null ? null : Path.Combine(EngineHost.dataFolder, "playgames.json"); } }
+
+		static Device Read()
+		{
+			return FilePath != null && File.Exists(FilePath) ? JsonSerializer.Deserialize<Device>(File.ReadAllText(FilePath), withFields) : new Device();
+		}
+
+		static void Write(Device device)
+		{
+			if (FilePath != null && Directory.Exists(EngineHost.dataFolder))
+				File.WriteAllText(FilePath, JsonSerializer.Serialize(device, withFields));
+		}
 
 		public static void enableDebugLog(bool shouldEnable)
 		{
@@ -57,14 +80,16 @@ namespace Prime31
 				return;
 			}
 
-			signedIn = true;
+			Device device = Read();
+			device.signedIn = true;
+			Write(device);
 			Console.WriteLine("[gpg] signed in");
 			GPGManager.authenticationSucceededEvent?.Invoke(string.Empty);
 		}
 
 		public static void attemptSilentAuthentication()
 		{
-			if (signedIn)
+			if (Read().signedIn)
 			{
 				Console.WriteLine("[gpg] signed in silently");
 				GPGManager.authenticationSucceededEvent?.Invoke(string.Empty);
@@ -78,7 +103,9 @@ namespace Prime31
 
 		public static void signOut()
 		{
-			signedIn = false;
+			Device device = Read();
+			device.signedIn = false;
+			Write(device);
 			Console.WriteLine("[gpg] signed out");
 		}
 
@@ -89,7 +116,7 @@ namespace Prime31
 
 		public static void unlockAchievement(string achievementId, bool showsCompletionNotification)
 		{
-			if (!signedIn)
+			if (!Read().signedIn)
 			{
 				Console.WriteLine("[gpg] achievement " + achievementId + " not unlocked: not signed in");
 				GPGManager.unlockAchievementFailedEvent?.Invoke(achievementId, "not signed in");
@@ -113,7 +140,8 @@ namespace Prime31
 
 		public static void saveSnapshot(string snapshotName, bool createIfMissing, byte[] data, string description, GPGSnapshotConflictPolicy conflictPolicy)
 		{
-			if (!createIfMissing && !snapshots.ContainsKey(snapshotName))
+			Device device = Read();
+			if (!createIfMissing && !device.snapshots.ContainsKey(snapshotName))
 			{
 				GPGManager.saveSnapshotFailedEvent?.Invoke("snapshot " + snapshotName + " does not exist");
 				return;
@@ -123,7 +151,8 @@ namespace Prime31
 			snapshot.metadata = new GPGSnapshotMetadata();
 			snapshot.metadata.lastModifiedTimestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 			snapshot.snapshotData = data;
-			snapshots[snapshotName] = snapshot;
+			device.snapshots[snapshotName] = snapshot;
+			Write(device);
 
 			Console.WriteLine("[gpg] snapshot " + snapshotName + " saved (" + data.Length + " bytes)");
 			GPGManager.saveSnapshotSucceededEvent?.Invoke();
@@ -132,7 +161,7 @@ namespace Prime31
 		public static void loadSnapshot(string snapshotName)
 		{
 			GPGSnapshot snapshot;
-			if (snapshots.TryGetValue(snapshotName, out snapshot))
+			if (Read().snapshots.TryGetValue(snapshotName, out snapshot))
 			{
 				Console.WriteLine("[gpg] snapshot " + snapshotName + " loaded");
 				GPGManager.loadSnapshotSucceededEvent?.Invoke(snapshot);
@@ -146,7 +175,9 @@ namespace Prime31
 
 		public static void deleteSnapshot(string snapshotName)
 		{
-			snapshots.Remove(snapshotName);
+			Device device = Read();
+			device.snapshots.Remove(snapshotName);
+			Write(device);
 			Console.WriteLine("[gpg] snapshot " + snapshotName + " deleted");
 		}
 	}

@@ -78,8 +78,8 @@ public class GameControllerScript : MonoBehaviour
 	 *****************************************************************************/
 	public void SetState(EGameState newState)
 	{
-		// Back to the game from the options panel
-		if(newState == EGameState.Ingame && state == EGameState.Ingame)
+		// Back from the options panel, to the game or the title it was opened on
+		if(newState == EGameState.Ingame && (state == EGameState.Ingame || optionsPanel.GetPanelState() == PanelScript.EState.Open))
 		{
 			ClosePanel(optionsPanel);
 			return;
@@ -87,13 +87,11 @@ public class GameControllerScript : MonoBehaviour
 
 		EGameState previousState = state;
 
+		ClosePanel(optionsPanel);
 		switch(state)
 		{
 		case EGameState.Title:
 			ClosePanel(titlePanel);
-			break;
-		case EGameState.Ingame:
-			ClosePanel(optionsPanel);
 			break;
 		case EGameState.Shop:
 			ClosePanel(ShopPanelScript.instance);
