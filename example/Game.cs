@@ -150,12 +150,12 @@ public static class Game
 		return text.ToString();
 	}
 
-	// Not under a faded-out widget or a closed panel
+	// Not under a faded-out widget or panel (a closed panel is inactive)
 	static bool Seen(Component c)
 	{
 		for (Transform t = c.transform; t != null; t = t.parent)
 		{
-			if (t.GetComponents<UIRect>().Any(r => r.alpha <= 0f) || t.GetComponents<PanelScript>().Any(p => p.GetPanelState() == PanelScript.EState.Closed))
+			if (t.GetComponents<UIRect>().Any(r => r.alpha <= 0f))
 			{
 				return false;
 			}
