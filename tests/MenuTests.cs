@@ -40,7 +40,7 @@ public class MenuTests : Play
 		Assert.Contains("<UI_button_sound_off>", Game.Show());
 
 		Game.Press("TitlescreenPanelScript.OnRatePress");
-		Assert.Equal("https://play.google.com/store/apps/details?id=com.examplestudio.cubes", LastURL);
+		Assert.Equal("market://details?id=com.examplestudio.cubes", LastURL);
 
 		Assert.DoesNotContain("<UI_button_leaderboard>", Game.Show());
 		Game.Press("TitlescreenPanelScript.OnGooglePlayButton");
@@ -307,7 +307,7 @@ public class MenuTests : Play
 		UICamera uiCamera = UnityEngine.Object.FindObjectsOfType<UICamera>()[0];
 		Assert.False(uiCamera.allowMultiTouch);
 		UIRoot root = UnityEngine.Object.FindObjectsOfType<UIRoot>()[0];
-		Assert.Equal(1920, root.manualWidth);
+		Assert.Equal(1080, root.manualWidth);
 
 		Game.Press("TitlescreenPanelScript.OnGooglePlayButton");
 		Assert.Equal(new[] { -360f, -120f, 120f, 360f }, new[] { Title.soundButton, Title.googlePlayButton, Title.rateButton, Title.leaderboardButton }.Select(b => b.transform.localPosition.x));

@@ -54,6 +54,8 @@ public class RulesTests : Play
 		Assert.Equal("G ", Top(0, 0));
 		Assert.NotEqual("O ", Top(3, 2));
 		Assert.Equal(4 + 3 + 1, WorldScript.instance.totalScore);
+		// Its explosions have played, so the next clear over the line plays them again
+		Assert.DoesNotContain(Enumerable.Range(0, 3), y => Game.Grid(0).GetCell(3, y).IsWaitingToPlaySpecialEffect());
 	}
 
 	[Fact]

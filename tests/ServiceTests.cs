@@ -186,7 +186,7 @@ public class ServiceTests : Play, IDisposable
 		Game.Press("DramemexGamesPanelScript.OnFacebookPress");
 		Game.Press("DramemexGamesPanelScript.OnTwitterPress");
 		Game.Wait(30);
-		Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.examplestudio.cubes", "market://search?q=pub:Example Studio Ltd",
+		Assert.Equal(new[] { "market://details?id=com.examplestudio.cubes", "market://search?q=pub:Example Studio Ltd",
 			"https://www.facebook.com/examplestudio", "twitter:///user?screen_name=examplestudio" }, EngineHost.openedURLs);
 
 		Game.Wait(40);

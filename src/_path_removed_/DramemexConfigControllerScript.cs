@@ -572,7 +572,7 @@ public class DramemexConfigControllerScript : MonoBehaviour
 				string adUrl;
 				if (MathsExtentionScript.TryGetValue<string>(ad, adImageKey, out adUrl) && adUrl.CompareTo(file) == 0)
 				{
-					if (!ad.ContainsKey(downloadedKey))
+					if (!ad.ContainsKey(downloadFailedKey))
 					{
 						ad.Add(downloadFailedKey, true);
 					}
@@ -707,6 +707,7 @@ public class DramemexConfigControllerScript : MonoBehaviour
 					productIsInstalled = myAndroidJavaClass.CallStatic<bool>("IsPackageInstalled", new object[] {tempBundleID, currentActivity });
 					unityPlayer.Dispose();
 					currentActivity.Dispose();
+					myAndroidJavaClass.Dispose();
 #endif
 			}
 		}
@@ -731,6 +732,7 @@ public class DramemexConfigControllerScript : MonoBehaviour
 					myAndroidJavaClass.CallStatic<bool>("LaunchPackage", new object[] {tempBundleID, currentActivity });
 					unityPlayer.Dispose();
 					currentActivity.Dispose();
+					myAndroidJavaClass.Dispose();
 #endif
 				}
 			}

@@ -472,7 +472,8 @@ namespace UnityEngine
 	{
 		Began,
 		Moved,
-		Ended
+		Ended,
+		Canceled
 	}
 
 	public struct Touch

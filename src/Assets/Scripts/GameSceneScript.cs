@@ -250,7 +250,7 @@ public class GameSceneScript : MonoBehaviour {
 
 			Vector3 force = Vector3.up * 7.0f;
 			Vector3 forceLocalPosition = Vector3.zero;
-			debris.GetComponent< Rigidbody >().AddForceAtPosition( force, forceLocalPosition, ForceMode.Impulse );
+			debris.GetComponent< Rigidbody >().AddForceAtPosition( force, debris.transform.TransformPoint( forceLocalPosition ), ForceMode.Impulse );
 
 			debris.SetPool( this.tokenPool );
 		}

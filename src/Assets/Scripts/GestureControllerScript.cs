@@ -104,6 +104,12 @@ public class GestureControllerScript : MonoBehaviour {
 					}
 					break;
 				} 
+
+				case TouchPhase.Canceled:
+				{
+					this.touchInProgress = false;
+					break;
+				}
 			}
 		}
 	}

@@ -127,11 +127,11 @@ public class AlertPanelScript : MonoBehaviour
 	{
 		if (state == EState.On)
 		{
-			if (tickCallback != null)
-				tickCallback();
-
 			//Trigger fade
 			SetState(EState.FadeOff);
+
+			if (tickCallback != null)
+				tickCallback();
 		}
 	}
 
@@ -140,11 +140,11 @@ public class AlertPanelScript : MonoBehaviour
 	{
 		if (state == EState.On)
 		{
-			if (crossCallback != null)
-				crossCallback();
-
 			//Trigger fade
 			SetState(EState.FadeOff);
+
+			if (crossCallback != null)
+				crossCallback();
 		}
 	}
 }

@@ -208,6 +208,7 @@ public class CellScript : MonoBehaviour
 				delayToEffect -= Time.deltaTime;
 				if (delayToEffect <= 0)
 				{
+					delayToEffect = 0;
 					specialExplosion.GetComponent<OneShotEffectScript>().Play();
 				}
 			}

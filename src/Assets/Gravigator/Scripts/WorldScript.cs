@@ -366,6 +366,10 @@ public class WorldScript : MonoBehaviour {
         }
 
         for (int i = 0; i < matchableCubes.Count; i++) {
+            // not in warp
+            if (matchableCubes[i].GetCell() == null) {
+                continue;
+            }
             processingCells.Clear();
             processingCells.Add(matchableCubes[i].GetCell());
             matchableCubes[i].GetCell().matchId = matchId;
@@ -685,7 +689,7 @@ public class WorldScript : MonoBehaviour {
             }
             
 
-            if (gameRequirement == EGameRequirement.Moves && maxNumberOfMoves > 0) {
+            if (!allComplete && gameRequirement == EGameRequirement.Moves && maxNumberOfMoves > 0) {
                 if (totalNumberOfMoves >= maxNumberOfMoves && destructionComplete) {
                     levelComplete = true;
                     levelSuccess = false;

@@ -40,7 +40,7 @@ public class UIRootContentScalerScript : MonoBehaviour
 		float aspectRatio = (float)Screen.width / (float)Screen.height;
 		
 		int width = GetComponent<UIRoot>().manualWidth;
-		GetComponent<UIRoot>().manualWidth = Mathf.FloorToInt(GetComponent<UIRoot>().manualHeight * aspectRatio * (16f / 9f));
+		GetComponent<UIRoot>().manualWidth = Mathf.FloorToInt(GetComponent<UIRoot>().manualHeight * aspectRatio);
 
 		if (GetComponent<UIRoot>().manualWidth != width)
 		{

@@ -1433,7 +1433,7 @@ public class CubeScript : MonoBehaviour
 									Random.Range(-debrisVariance.y, debrisVariance.y),
 									Random.Range(-debrisVariance.z, debrisVariance.z)));
 					
-					Vector3 pointOfApplication = -velocity.normalized * 1f/5f;
+					Vector3 pointOfApplication = debrisScript.transform.position - velocity.normalized * 1f/5f;
 					debrisScript.GetComponent<Rigidbody>().AddForceAtPosition(velocity, pointOfApplication, ForceMode.Impulse);
 
 					debrisScript.SetPool(GameSceneScript.instance.cubeDebrisPool);

@@ -394,7 +394,7 @@ public class SocialControllerScript : MonoBehaviour
     
     public void OpenRateApp()
     {
-		Application.OpenURL(androidShareLink);
+		Application.OpenURL(androidRateLink);
 
 		FlurryControllerScript.instance.LogEvent("RateApp");
     }
