@@ -34,7 +34,7 @@ public abstract class ComponentTest : Play
 	}
 }
 
-// Job 24: sound effects, music and the scripts that play sounds on objects
+// Sound effects, music and the scripts that play sounds on objects
 public class AudioComponentTests : ComponentTest
 {
 	[Fact]

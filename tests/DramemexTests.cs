@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
-// Jobs 22 and 23: the Dramemex cross-promotion against the config server (stubs/config-server served by Python),
+// The Dramemex cross-promotion against the config server (stubs/config-server served by Python),
 // and the download and background load managers under it
 public class DramemexTests : Play, IDisposable
 {

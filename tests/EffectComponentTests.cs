@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scenes;
 
-// Job 26: motion, animation, effect and pool components
+// Motion, animation, effect and pool components
 public class EffectComponentTests : ComponentTest
 {
 	private static Vector3 V(float x, float y, float z)

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1 to 4 and 10: the start, a game, a roll, a match and the pause, as the player meets them
+// The start, a game, a roll, a match and the pause, as the player meets them
 public class GameTests : Play
 {
 	// No three touching cubes of a colour, so nothing explodes by itself

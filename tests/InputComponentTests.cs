@@ -4,7 +4,7 @@ using static Scenes;
 using Swipe = GestureControllerScript.SwipeDirection;
 using ESwipe = SwipeDetectionScript.ESwipe;
 
-// Job 25: touch and mouse swipes
+// Touch and mouse swipes
 public class InputComponentTests : ComponentTest
 {
 	// A finger down at from, moved to over the given frames, lifted there

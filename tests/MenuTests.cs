@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 11 to 16: the title, shop, options, alert and fade panels, the UI components and the save data
+// The title, shop, options, alert and fade panels, the UI components and the save data
 public class MenuTests : Play
 {
 	private static TitlescreenPanelScript Title { get { return Controller.titlePanel; } }

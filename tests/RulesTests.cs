@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Jobs 5 to 9: specials, cell behaviours, connected grids, the level end and tokens, as the player meets them.
+// Specials, cell behaviours, connected grids, the level end and tokens, as the player meets them.
 // A cube laid out showing a colour shows after one roll: R back→B, Y left→R, G right→P, P right→G
 public class RulesTests : Play
 {

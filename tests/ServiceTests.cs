@@ -5,7 +5,7 @@ using Prime31;
 using UnityEngine;
 using Xunit;
 
-// Jobs 17 to 21: Google Play, share and links, ads, in-app purchase and analytics through their stand-ins
+// Google Play, share and links, ads, in-app purchase and analytics through their stand-ins
 public class ServiceTests : Play, IDisposable
 {
 	const string noAds = "com.examplestudio.cubes.noads";
@@ -198,7 +198,7 @@ public class ServiceTests : Play, IDisposable
 		}
 	}
 
-	// Job 19, and the config's say over each kind of ad
+	// Ads, and the config's say over each kind of ad
 	[Theory]
 	[InlineData(null, true, 20, true)]
 	[InlineData("\"adinterval\":0", false, 0, true)]
