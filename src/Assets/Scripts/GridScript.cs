@@ -559,77 +559,77 @@ public class GridScript : MonoBehaviour
 
         if (xAxis)
         {
-            CellScript cell = startCell;
-            CellScript cell2 = startCell;
+            CellScript rightCell = startCell;
+            CellScript leftCell = startCell;
 
             for (int i = 0; i < range + 1; i++)
             {
-                if (cell != null)
+                if (rightCell != null)
                 {
-                    if (!cell.IsWaitingToPlaySpecialEffect())
+                    if (!rightCell.IsWaitingToPlaySpecialEffect())
                     {
-                        cell.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
+                        rightCell.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
                     }
                 
-                    if (cell.cube != null && cell.cube.IsInPlay())
+                    if (rightCell.cube != null && rightCell.cube.IsInPlay())
                     {
-                        MatchCube(cell.cube, i * WorldScript.instance.explosionDelayMult);
+                        MatchCube(rightCell.cube, i * WorldScript.instance.explosionDelayMult);
                     }
                 }
 
-                if (cell2 != null)
+                if (leftCell != null)
                 {
-                    if (!cell2.IsWaitingToPlaySpecialEffect())
+                    if (!leftCell.IsWaitingToPlaySpecialEffect())
                     {
-                        cell2.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
+                        leftCell.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
                     }
                     
-                    if (cell2.cube != null && cell2.cube.IsInPlay())
+                    if (leftCell.cube != null && leftCell.cube.IsInPlay())
                     {
-                        MatchCube(cell2.cube, i * WorldScript.instance.explosionDelayMult);
+                        MatchCube(leftCell.cube, i * WorldScript.instance.explosionDelayMult);
                     }
                 }
 
-                cell = cell != null ? cell.GetCellInDirection(ESide.Right, false) : null;
-                cell2 = cell2 != null ? cell2.GetCellInDirection(ESide.Left, false) : null;
+                rightCell = rightCell != null ? rightCell.GetCellInDirection(ESide.Right, false) : null;
+                leftCell = leftCell != null ? leftCell.GetCellInDirection(ESide.Left, false) : null;
             }
         }
 
         if (yAxis)
         {
-            CellScript cell = startCell;
-            CellScript cell2 = startCell;
+            CellScript frontCell = startCell;
+            CellScript backCell = startCell;
 
             for (int i = 0; i < range + 1; i++)
             {
-                if (cell != null)
+                if (frontCell != null)
                 {
-                    if (!cell.IsWaitingToPlaySpecialEffect())
+                    if (!frontCell.IsWaitingToPlaySpecialEffect())
                     {
-                        cell.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
+                        frontCell.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
                     }
 
-                    if (cell.cube != null && cell.cube.IsInPlay())
+                    if (frontCell.cube != null && frontCell.cube.IsInPlay())
                     {
-                        MatchCube(cell.cube, i * WorldScript.instance.explosionDelayMult);
+                        MatchCube(frontCell.cube, i * WorldScript.instance.explosionDelayMult);
                     }
                 }
 
-                if (cell2 != null)
+                if (backCell != null)
                 {
-                    if (!cell2.IsWaitingToPlaySpecialEffect())
+                    if (!backCell.IsWaitingToPlaySpecialEffect())
                     {
-                        cell2.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
+                        backCell.PlaySpecialEffect(i * WorldScript.instance.explosionDelayMult / 2f);
                     }
 
-                    if (cell2.cube != null && cell2.cube.IsInPlay())
+                    if (backCell.cube != null && backCell.cube.IsInPlay())
                     {
-                        MatchCube(cell2.cube, i * WorldScript.instance.explosionDelayMult);
+                        MatchCube(backCell.cube, i * WorldScript.instance.explosionDelayMult);
                     }
                 }
 
-                cell = cell != null ? cell.GetCellInDirection(ESide.Front, false) : null;
-                cell2 = cell2 != null ? cell2.GetCellInDirection(ESide.Back, false) : null;
+                frontCell = frontCell != null ? frontCell.GetCellInDirection(ESide.Front, false) : null;
+                backCell = backCell != null ? backCell.GetCellInDirection(ESide.Back, false) : null;
             }
         }
     }
