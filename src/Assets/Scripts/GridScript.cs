@@ -1107,8 +1107,8 @@ public class GridScript : MonoBehaviour
 
     public int GetNumberOfCubesInConnectedGrids()
     {
-        int a, b, c;
-        return GetNumberOfCubesInConnectedGrids(out a, out b, out c);
+        int totalPending, numSpecials, numBulldozers;
+        return GetNumberOfCubesInConnectedGrids(out totalPending, out numSpecials, out numBulldozers);
     }
 
     public int GetNumberOfCubesInConnectedGrids(out int totalPending, out int numSpecials, out int numBulldozers)
@@ -1122,11 +1122,11 @@ public class GridScript : MonoBehaviour
         {
             GridScript grid = allConnectedGrids[i];
 
-            int n, b;
-            ret += grid.GetNumberOfCubes(out n, out b);
+            int gridSpecials, gridBulldozers;
+            ret += grid.GetNumberOfCubes(out gridSpecials, out gridBulldozers);
             totalPending += grid.pendingCubesToCreate;
-            numSpecials += n;
-            numBulldozers += b;
+            numSpecials += gridSpecials;
+            numBulldozers += gridBulldozers;
         }
 
         return ret;
