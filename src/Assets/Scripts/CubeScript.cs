@@ -733,7 +733,7 @@ public class CubeScript : MonoBehaviour
 				
 				CellScript sourceCell = grid.GetCell(gridX, gridY);
 				
-				bool destIs90FromSource = Mathf.Abs(GetAngleBetweenCells(sourceCell, destCell)) < 1.0f;
+				bool destLevelWithSource = Mathf.Abs(GetAngleBetweenCells(sourceCell, destCell)) < 1.0f;
 				
 				if (sourceCell.remoteCell[1,(int)GetSideFromMove(state)] == destCell
 				    || sourceCell.remoteCell[2,(int)GetSideFromMove(state)] == destCell
@@ -743,7 +743,7 @@ public class CubeScript : MonoBehaviour
 					Vector3 rotatePart;
 					Vector3 destRotatePart;
 					
-					if (moveMode == EMoveMode.Roll || destIs90FromSource == false)
+					if (moveMode == EMoveMode.Roll || destLevelWithSource == false)
 					{
 						rotatePart = (MathsExtentionScript.RotateAround(-rotatePoint, rotateAxis, 
 						                                                Mathf.Lerp(0, movementRotation, normalisedMoveT)) + rotatePoint);
@@ -774,7 +774,7 @@ public class CubeScript : MonoBehaviour
 				}
 				else
 				{				
-					if (moveMode == EMoveMode.Roll || destIs90FromSource == false)
+					if (moveMode == EMoveMode.Roll || destLevelWithSource == false)
 					{
 						transform.localPosition =  GetGridPositionLocal(gridX,gridY) + 
 							(MathsExtentionScript.RotateAround(-rotatePoint, rotateAxis, Mathf.Lerp(0, movementRotation, normalisedMoveT))
@@ -787,7 +787,7 @@ public class CubeScript : MonoBehaviour
 					}
 				}
 
-				if (moveMode == EMoveMode.Roll || destIs90FromSource == false)
+				if (moveMode == EMoveMode.Roll || destLevelWithSource == false)
 				{
 					transform.localRotation =  Quaternion.Slerp(previousRotation, destRotation, normalisedMoveT);
 					upVec = transform.localRotation * Vector3.up;
