@@ -241,7 +241,7 @@ public class CellScript : MonoBehaviour
 
 		if (grid != null)
 		{
-			otherCell = (CellScript)grid.GetCell(myX, myY);
+			otherCell = grid.GetCell(myX, myY);
 		}
 
 		//If the cell wasn't in my grid, look at other grid's cells
@@ -259,7 +259,7 @@ public class CellScript : MonoBehaviour
         //If the cell still wasn't found, look at xref
 		if (otherCell == null)
 		{
-            otherCell = (CellScript)remoteCell[(int)CameraScript.instance.orientation, (int)side];
+            otherCell = remoteCell[(int)CameraScript.instance.orientation, (int)side];
 		}
 
 		return otherCell;
