@@ -44,13 +44,13 @@ public class CellScript : MonoBehaviour
 	public int numberOfColourSides = 6;	//Number of sides on this cell that are coloured
 
 	[HideInInspector]
-	public CellScript[] otherGridCell = new CellScript[4];		//Cell on next grid
+	public CellScript[] otherGridCell = new CellScript[(int)ESide.Noof];		//Cell on next grid
 
 	[HideInInspector]
-	public CellScript[,] remoteCell = new CellScript[4, 4];	//Cell in another direction
+	public CellScript[,] remoteCell = new CellScript[(int)ECameraOrientation.Noof, (int)ESide.Noof];	//Cell in another direction
 
 	[HideInInspector]
-	public CellScript[] matchingCells = new CellScript[4];		//References to matching touching cells
+	public CellScript[] matchingCells = new CellScript[(int)ESide.Noof];		//References to matching touching cells
 
 	private float delayToEffect = 0;
 
