@@ -60,11 +60,11 @@ public class WorldScript : MonoBehaviour {
 
     private GridScript[] grids;
 
-    private Vector3[] remoteOffset = new Vector3[4];
+    private Vector3[] remoteOffset = new Vector3[(int)ECameraOrientation.Noof];
 
     private bool matchedGridCells;
 
-    private bool[] achievements = new bool[4];
+    private bool[] achievements = new bool[(int)EGameRequirement.Noof];
 
     private List<CubeScript> matchableCubes = new List<CubeScript>(16 * 16 * 4);
     private List<CellScript> processingCells = new List<CellScript>(16 * 16 *4);
