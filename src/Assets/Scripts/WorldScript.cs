@@ -417,10 +417,10 @@ public class WorldScript : MonoBehaviour {
                     chosenCell = cell;
                 }
 
-                if ((cell.matchingCells[(int)ESide.Left] != null || cell.matchingCells[(int)ESide.Right] != null)) {
+                if (cell.matchingCells[(int)ESide.Left] != null || cell.matchingCells[(int)ESide.Right] != null) {
                     allVertical = false;
                 }
-                if ((cell.matchingCells[(int)ESide.Front] != null || cell.matchingCells[(int)ESide.Back] != null)) {
+                if (cell.matchingCells[(int)ESide.Front] != null || cell.matchingCells[(int)ESide.Back] != null) {
                     allHorisontal = false;
                 }
             }
@@ -608,7 +608,7 @@ public class WorldScript : MonoBehaviour {
         }
         Vector3 sideBVector = sideBPos - sideAPos;
         Vector3 sideAIntersect = Vector3.Dot(sideBVector, sideADir) * sideADir + sideAPos;
-        if ((Vector3.SqrMagnitude(sideAIntersect - sideBPos)) > 0.1f) {
+        if (Vector3.SqrMagnitude(sideAIntersect - sideBPos) > 0.1f) {
             return false;
         }
         return true;
