@@ -167,12 +167,12 @@ public class DramemexConfigControllerScript : MonoBehaviour
 		if (success)
 		{
 			DateTime date;
-			WWW obj = BackgroundLoadManagerScript.instance.GetFileData(file, out date);
-			string str = obj.text;
+			WWW www = BackgroundLoadManagerScript.instance.GetFileData(file, out date);
+			string configText = www.text;
 			lastConfigDownloadTime = date;
-			if (str != null)
+			if (configText != null)
 			{
-				if (ParseConfigFile(str))
+				if (ParseConfigFile(configText))
 				{
 					// Delete unused files only if the config file parsed.  Otherwise, we don't know for sure what files are used and which aren't.
 					DeleteLocalUnusedBadges();
@@ -226,11 +226,11 @@ public class DramemexConfigControllerScript : MonoBehaviour
 						}
 
 						string adsFile;
-						Dictionary<string, object> ads;
+						Dictionary<string, object> adsDict;
 						List<object> adsArray;
 						if (MathsExtentionScript.TryGetValue<string>(thisProductDict, startupAdFileKey, out adsFile)
-							&& MathsExtentionScript.TryGetValue<Dictionary<string, object>>(configDict, adsArrayKey, out ads)
-							&& MathsExtentionScript.TryGetValue<List<object>>(ads, adsFile, out adsArray))
+							&& MathsExtentionScript.TryGetValue<Dictionary<string, object>>(configDict, adsArrayKey, out adsDict)
+							&& MathsExtentionScript.TryGetValue<List<object>>(adsDict, adsFile, out adsArray))
 						{
 							ParseAdFile(adsArray);
 							CheckAdsForDownloadedImages();
@@ -484,44 +484,44 @@ public class DramemexConfigControllerScript : MonoBehaviour
 		{
 			return;
 		}
-		int randomAdIndex = Mathf.Clamp(PlayerPrefs.GetInt("StartupAdIndex", 0), 0, ads.Count - 1);
+		int adIndex = Mathf.Clamp(PlayerPrefs.GetInt("StartupAdIndex", 0), 0, ads.Count - 1);
 		object returnValue;
 		bool foundAd = false;
 		for (int i = 0; i < ads.Count; i++)
 		{
-			if (ads[randomAdIndex].TryGetValue(downloadedKey, out returnValue) && ads[randomAdIndex] != thisProductDict)
+			if (ads[adIndex].TryGetValue(downloadedKey, out returnValue) && ads[adIndex] != thisProductDict)
 			{
 				foundAd = true;
 				break;
 			}
-			randomAdIndex++;
-			if (randomAdIndex >= ads.Count)
+			adIndex++;
+			if (adIndex >= ads.Count)
 			{
-				randomAdIndex = 0;
+				adIndex = 0;
 			}
 		}
 		if (!foundAd)
 		{
 			return;
 		}
-		PlayerPrefs.SetInt("StartupAdIndex", randomAdIndex);
-		string dlUrl;
-		if (MathsExtentionScript.TryGetValue<string>(ads[randomAdIndex], adImageKey, out dlUrl))
+		PlayerPrefs.SetInt("StartupAdIndex", adIndex);
+		string imageUrl;
+		if (MathsExtentionScript.TryGetValue<string>(ads[adIndex], adImageKey, out imageUrl))
 		{
-			adProduct = ads[randomAdIndex];
+			adProduct = ads[adIndex];
 			if (GameControllerScript.instance != null && GameControllerScript.instance.globalPanelScript != null)
 			{
 				GameControllerScript.instance.globalPanelScript.NewAdChosen(adProduct);
 			}
 			loadingAdImage = true;
 			string adUrl;
-			MathsExtentionScript.TryGetValue<string>(ads[randomAdIndex], adURLKey, out adUrl);
+			MathsExtentionScript.TryGetValue<string>(ads[adIndex], adURLKey, out adUrl);
 			this.adURL = adUrl;
 			string infoText = null;
-			MathsExtentionScript.TryGetValue<string>(ads[randomAdIndex], startupInfoTextKey, out infoText);
+			MathsExtentionScript.TryGetValue<string>(ads[adIndex], startupInfoTextKey, out infoText);
 			this.adInfoText = infoText;
-			BackgroundLoadManagerScript.instance.UnloadFile(dlUrl);
-			BackgroundLoadManagerScript.instance.LoadFile(dlUrl, OnAdImageLoaded);
+			BackgroundLoadManagerScript.instance.UnloadFile(imageUrl);
+			BackgroundLoadManagerScript.instance.LoadFile(imageUrl, OnAdImageLoaded);
 		}
 	}
 
@@ -555,8 +555,8 @@ public class DramemexConfigControllerScript : MonoBehaviour
 		{
 			foreach (Dictionary<string, object> ad in ads)
 			{
-				string adUrl;
-				if (MathsExtentionScript.TryGetValue<string>(ad, adImageKey, out adUrl) && adUrl.CompareTo(file) == 0)
+				string imageUrl;
+				if (MathsExtentionScript.TryGetValue<string>(ad, adImageKey, out imageUrl) && imageUrl.CompareTo(file) == 0)
 				{
 					if (!ad.ContainsKey(downloadedKey))
 					{
@@ -569,8 +569,8 @@ public class DramemexConfigControllerScript : MonoBehaviour
 		{
 			foreach (Dictionary<string, object> ad in ads)
 			{
-				string adUrl;
-				if (MathsExtentionScript.TryGetValue<string>(ad, adImageKey, out adUrl) && adUrl.CompareTo(file) == 0)
+				string imageUrl;
+				if (MathsExtentionScript.TryGetValue<string>(ad, adImageKey, out imageUrl) && imageUrl.CompareTo(file) == 0)
 				{
 					if (!ad.ContainsKey(downloadFailedKey))
 					{
@@ -589,8 +589,8 @@ public class DramemexConfigControllerScript : MonoBehaviour
 		if (success)
 		{
 			DateTime date;
-			WWW obj = BackgroundLoadManagerScript.instance.GetFileData(file, out date);
-			adImage = obj.texture;
+			WWW www = BackgroundLoadManagerScript.instance.GetFileData(file, out date);
+			adImage = www.texture;
 		}
 	}
 
