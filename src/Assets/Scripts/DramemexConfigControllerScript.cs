@@ -516,10 +516,10 @@ public class DramemexConfigControllerScript : MonoBehaviour
 			loadingAdImage = true;
 			string adUrl;
 			MathsExtentionScript.TryGetValue<string>(ads[adIndex], adURLKey, out adUrl);
-			this.adURL = adUrl;
+			adURL = adUrl;
 			string infoText = null;
 			MathsExtentionScript.TryGetValue<string>(ads[adIndex], startupInfoTextKey, out infoText);
-			this.adInfoText = infoText;
+			adInfoText = infoText;
 			BackgroundLoadManagerScript.instance.UnloadFile(imageUrl);
 			BackgroundLoadManagerScript.instance.LoadFile(imageUrl, OnAdImageLoaded);
 		}
@@ -697,14 +697,13 @@ public class DramemexConfigControllerScript : MonoBehaviour
 		string bundleID;
 		if (MathsExtentionScript.TryGetValue<string>(product, bundleIDKey, out bundleID))
 		{
-			string tempBundleID = bundleID;
 			if (!String.IsNullOrEmpty(bundleID))
 			{
 #if UNITY_ANDROID
 					AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 					AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 					AndroidJavaClass myAndroidJavaClass = new AndroidJavaClass("com.dramemexltd.unityandroidnativelib.UnityAndroidNativeLib");
-					productIsInstalled = myAndroidJavaClass.CallStatic<bool>("IsPackageInstalled", new object[] {tempBundleID, currentActivity });
+					productIsInstalled = myAndroidJavaClass.CallStatic<bool>("IsPackageInstalled", new object[] {bundleID, currentActivity });
 					unityPlayer.Dispose();
 					currentActivity.Dispose();
 					myAndroidJavaClass.Dispose();
@@ -722,14 +721,13 @@ public class DramemexConfigControllerScript : MonoBehaviour
 			string bundleID;
 			if (MathsExtentionScript.TryGetValue<string>(product, bundleIDKey, out bundleID))
 			{
-				string tempBundleID = bundleID;
 				if (!String.IsNullOrEmpty(bundleID))
 				{
 #if UNITY_ANDROID
 					AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 					AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 					AndroidJavaClass myAndroidJavaClass = new AndroidJavaClass("com.dramemexltd.unityandroidnativelib.UnityAndroidNativeLib");
-					myAndroidJavaClass.CallStatic<bool>("LaunchPackage", new object[] {tempBundleID, currentActivity });
+					myAndroidJavaClass.CallStatic<bool>("LaunchPackage", new object[] {bundleID, currentActivity });
 					unityPlayer.Dispose();
 					currentActivity.Dispose();
 					myAndroidJavaClass.Dispose();
