@@ -183,7 +183,7 @@ public class SocialControllerScript : MonoBehaviour
 		}
 
 		//Remove achievement from queue
-		for (EAchievement i = (EAchievement)0; i < EAchievement.Noof; ++i)
+		for (EAchievement i = EAchievement.EAchievement1; i < EAchievement.Noof; ++i)
 		{
 			if (achievementId.CompareTo(androidAchievementIds[(int)i]) == 0)
 			{
@@ -200,7 +200,7 @@ public class SocialControllerScript : MonoBehaviour
 	{
 		//Has to be updated one at a time because of callback methods
 
-		for (EAchievement i = (EAchievement)0; i < EAchievement.Noof; ++i)
+		for (EAchievement i = EAchievement.EAchievement1; i < EAchievement.Noof; ++i)
 		{
 			if (SaveDataScript.instance.IsAchievementQueued(i))
 			{
