@@ -18,7 +18,7 @@ public class TitlescreenPanelScript : PanelScript
 	public GameObject			shopButtonAlert;
 
 	public GameObject			timeTillChristmasDisplay;
-	private UILabel				timeTillChristmasString;
+	private UILabel				timeTillChristmasLabel;
 
 	//Use this for initialization
 	private void Awake()
@@ -31,7 +31,7 @@ public class TitlescreenPanelScript : PanelScript
 
 		if (timeTillChristmasDisplay)
 		{
-			timeTillChristmasString = timeTillChristmasDisplay.GetComponentInChildren<UILabel>();
+			timeTillChristmasLabel = timeTillChristmasDisplay.GetComponentInChildren<UILabel>();
 		}
 	}
 
@@ -85,11 +85,11 @@ public class TitlescreenPanelScript : PanelScript
 
 	private void UpdateChristmasDisplay()
 	{
-		if (timeTillChristmasDisplay && timeTillChristmasString)
+		if (timeTillChristmasDisplay && timeTillChristmasLabel)
 		{
 			System.TimeSpan timeToGo = GetTimeTillChristmas();
 			timeTillChristmasDisplay.SetActive(DramemexConfigControllerScript.instance != null && DramemexConfigControllerScript.instance.ChristmasCountdownSupport() && timeToGo.Days < 24);
-			timeTillChristmasString.text = timeToGo.Days + " days\n" + timeToGo.Hours + (timeToGo.Minutes < 10 ? ":0" : ":") + timeToGo.Minutes + (timeToGo.Seconds < 10 ? ":0" : ":") + timeToGo.Seconds;
+			timeTillChristmasLabel.text = timeToGo.Days + " days\n" + timeToGo.Hours + (timeToGo.Minutes < 10 ? ":0" : ":") + timeToGo.Minutes + (timeToGo.Seconds < 10 ? ":0" : ":") + timeToGo.Seconds;
 		}
 	}
 
