@@ -28,7 +28,7 @@ public class FadePanelScript : MonoBehaviour
 	{
 		if(instance != null)
 		{
-			Destroy(this.gameObject);
+			Destroy(gameObject);
 			return;
 		}
 		
