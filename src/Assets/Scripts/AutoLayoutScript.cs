@@ -57,15 +57,15 @@ public class AutoLayoutScript : MonoBehaviour
 
 		//Find our centre
 		float distance = space * spaces;
-		float spacer = (center - distance * 0.5f);
+		float x = (center - distance * 0.5f);
 		
 		//Set accordingly - ignore disabled children
 		foreach (var obj in childObjects)
 		{
 			if (obj.activeSelf)
 			{
-				obj.transform.localPosition = new Vector3(spacer, obj.transform.localPosition.y, obj.transform.localPosition.z);
-				spacer += space;
+				obj.transform.localPosition = new Vector3(x, obj.transform.localPosition.y, obj.transform.localPosition.z);
+				x += space;
 			}
 		}
 	}
