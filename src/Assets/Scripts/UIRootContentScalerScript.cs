@@ -39,10 +39,10 @@ public class UIRootContentScalerScript : MonoBehaviour
 	{
 		float aspectRatio = (float)Screen.width / (float)Screen.height;
 		
-		int width = GetComponent<UIRoot>().manualWidth;
+		int oldWidth = GetComponent<UIRoot>().manualWidth;
 		GetComponent<UIRoot>().manualWidth = Mathf.FloorToInt(GetComponent<UIRoot>().manualHeight * aspectRatio);
 
-		if (GetComponent<UIRoot>().manualWidth != width)
+		if (GetComponent<UIRoot>().manualWidth != oldWidth)
 		{
 			GetComponent<UIRoot>().UpdateScale(true);
 		}
