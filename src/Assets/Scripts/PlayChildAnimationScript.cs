@@ -110,21 +110,21 @@ public class PlayChildAnimationScript : MonoBehaviour {
 	{
 		Renderer[] renderObjects = GetComponentsInChildren<Renderer>();
 		
-		foreach(Renderer object1 in renderObjects)
+		foreach(Renderer renderer in renderObjects)
 		{
-			object1.enabled = isVisible;
+			renderer.enabled = isVisible;
 		}
 	}
 
 	private void SetVisibility(GameObject[] objects, bool visible)
 	{
-		foreach(GameObject object1 in objects)
+		foreach(GameObject obj in objects)
 		{
-			Renderer[] renderObjects = object1.GetComponents<Renderer>();
+			Renderer[] renderObjects = obj.GetComponents<Renderer>();
 			
-			foreach(Renderer object2 in renderObjects)
+			foreach(Renderer renderer in renderObjects)
 			{
-				object2.enabled = visible;
+				renderer.enabled = visible;
 			}
 		}
 	}
