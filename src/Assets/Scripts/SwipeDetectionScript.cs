@@ -57,7 +57,7 @@ public class SwipeDetectionScript : MonoBehaviour
 				float x = (gameMousePos.x - mouseStart.x);
 				float y = (gameMousePos.y - mouseStart.y);
 				
-				ESwipe retWhen = ESwipe.None;
+				ESwipe detectedSwipe = ESwipe.None;
 				if (detectLeft  || detectRight)
 				{
 					if (Mathf.Abs(x) > mouseMoveForSwipe)
@@ -67,7 +67,7 @@ public class SwipeDetectionScript : MonoBehaviour
 							if (detectRight)
 							{
 								waitForSwipe = false;
-								retWhen = ESwipe.Right;
+								detectedSwipe = ESwipe.Right;
 							}
 						}
 						else
@@ -75,7 +75,7 @@ public class SwipeDetectionScript : MonoBehaviour
 							if (detectLeft)
 							{
 								waitForSwipe = false;
-								retWhen = ESwipe.Left;
+								detectedSwipe = ESwipe.Left;
 							}
 						}
 					}
@@ -83,7 +83,7 @@ public class SwipeDetectionScript : MonoBehaviour
 				
 				if (detectUp || detectDown)
 				{
-					if (retWhen == ESwipe.None || Mathf.Abs(y) > Mathf.Abs(x))
+					if (detectedSwipe == ESwipe.None || Mathf.Abs(y) > Mathf.Abs(x))
 					{
 						if (Mathf.Abs(y) > mouseMoveForSwipe)
 						{
@@ -92,7 +92,7 @@ public class SwipeDetectionScript : MonoBehaviour
 								if (detectUp)
 								{
 									waitForSwipe = false;
-									retWhen = ESwipe.Up;
+									detectedSwipe = ESwipe.Up;
 								}
 							}
 							else
@@ -100,14 +100,14 @@ public class SwipeDetectionScript : MonoBehaviour
 								if (detectDown)
 								{
 									waitForSwipe = false;
-									retWhen = ESwipe.Down;
+									detectedSwipe = ESwipe.Down;
 								}
 							}
 						}
 					}
 				}
 				
-				return retWhen;
+				return detectedSwipe;
 			}
 
 			return swipeDirection;
