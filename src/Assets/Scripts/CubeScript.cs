@@ -40,7 +40,7 @@ public class CubeScript : MonoBehaviour
 	public ECellPrimaryColour cellPrimaryColour = ECellPrimaryColour.Default;
 	
 	[Tooltip("MinusZ,PlusZ,MinusY,MinusX,PlusY,PlusX")]
-	public int[] materialIndex = new int[6];
+	public int[] materialIndex = new int[(int)ECubeSide.Noof];
 	
 	[Header("Special Textures")]
 	public Texture stripeTexture;
@@ -120,7 +120,7 @@ public class CubeScript : MonoBehaviour
 	private Renderer myRenderer;
 	private bool landingPlaySound;
 	
-	private EColour[] sideColour = new EColour[6];
+	private EColour[] sideColour = new EColour[(int)ECubeSide.Noof];
 	
 	private EColour[] colourOrder6Colours = new EColour[] {EColour.Red, EColour.Green, EColour.Yellow, EColour.Pink, EColour.Blue, EColour.Orange};
 	private EColour[] colourOrder3ColoursRed = new EColour[] {EColour.Red, EColour.Red, EColour.Pink, EColour.Pink, EColour.Orange, EColour.Orange};
@@ -1354,7 +1354,7 @@ public class CubeScript : MonoBehaviour
 					break;
 			}
 			
-			for(int i=0; i<6; i++)
+			for(int i=0; i<(int)ECubeSide.Noof; i++)
 			{			
 				if(i < numberOfColouredSides)
 				{

@@ -30,8 +30,8 @@ public class DramemexConfigControllerScript : MonoBehaviour
 	public const string adsArrayKey = "ads";
 	public const string adURLKey = "url"; //广告URL
 	public const string disableBannerAdsKey = "disablebannerads";
-	public const string disableVideoAds = "disablevideoads";
-	public const string disableInterstitialAds = "disableinterstitialads";
+	public const string disableVideoAdsKey = "disablevideoads";
+	public const string disableInterstitialAdsKey = "disableinterstitialads";
 	public const string adIntervalKey = "adinterval"; //视频间隔
 	public const string downloadedKey = "downloaded"; //已下载广告图标识
 	public const string downloadFailedKey = "downloadfailed"; //下载失败标识
@@ -634,7 +634,7 @@ public class DramemexConfigControllerScript : MonoBehaviour
 	public bool VideoAdsEnabled()
 	{
 		object value;
-		if (thisProductDict != null && MathsExtentionScript.TryGetValue<object>(thisProductDict, disableVideoAds, out value))
+		if (thisProductDict != null && MathsExtentionScript.TryGetValue<object>(thisProductDict, disableVideoAdsKey, out value))
 		{
 			return !Convert.ToBoolean(value);
 		}
@@ -644,7 +644,7 @@ public class DramemexConfigControllerScript : MonoBehaviour
 	public bool InterstitialAdsEnabled()
 	{
 		object value;
-		if (thisProductDict != null && MathsExtentionScript.TryGetValue<object>(thisProductDict, disableInterstitialAds, out value))
+		if (thisProductDict != null && MathsExtentionScript.TryGetValue<object>(thisProductDict, disableInterstitialAdsKey, out value))
 		{
 			return !Convert.ToBoolean(value);
 		}
